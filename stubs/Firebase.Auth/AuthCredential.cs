@@ -1,0 +1,6 @@
+// Stands in for FirebaseAuthentication.net's AuthCredential.
+namespace Firebase.Auth;
+
+public abstract class AuthCredential
+{
+}
