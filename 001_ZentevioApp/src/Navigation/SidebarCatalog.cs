@@ -25,12 +25,12 @@ public static class SidebarCatalog
     };
 
     /// <summary>
-    /// Overview reads the "Sidebar_Dashboard" key, not "Sidebar_Overview", so keep that key in the
+    /// Dashboard reads the "Sidebar_Dashboard" key and shows "Oversigt", so keep that key in the
     /// resource files. A destination with no arm shows its raw enum name.
     /// </summary>
     public static string DestinationTitle(SidebarDestination destination, ILocalizationService localization) => destination switch
     {
-        SidebarDestination.Overview => localization.GetString("Sidebar_Dashboard", "Oversigt"),
+        SidebarDestination.Dashboard => localization.GetString("Sidebar_Dashboard", "Oversigt"),
         SidebarDestination.Activities => localization.GetString("Sidebar_Activities", "Aktiviteter"),
         SidebarDestination.Members => localization.GetString("Sidebar_Members", "Medlemmer"),
         SidebarDestination.Teams => localization.GetString("Sidebar_Teams", "Hold"),
@@ -48,12 +48,12 @@ public static class SidebarCatalog
     };
 
     /// <summary>
-    /// Icons need not be unique: Overview and Events both use ViewAll, and Teams and Profile both
+    /// Icons need not be unique: Dashboard and Events both use ViewAll, and Teams and Profile both
     /// use Contact. Unmapped destinations get Symbol.Page.
     /// </summary>
     public static Symbol DestinationSymbol(SidebarDestination destination) => destination switch
     {
-        SidebarDestination.Overview => Symbol.ViewAll,
+        SidebarDestination.Dashboard => Symbol.ViewAll,
         SidebarDestination.Activities => Symbol.Calendar,
         SidebarDestination.Members => Symbol.People,
         SidebarDestination.Teams => Symbol.Contact,

@@ -164,9 +164,9 @@ public sealed partial class ActivitiesPage : Page
         ViewModel.SelectedActivity = ActivitiesListView.SelectedItem as Activity;
     }
 
-    void RsvpGoingButton_Click(object sender, RoutedEventArgs e) => ViewModel.SetMyResponseCommand.Execute(AttendeeResponse.Going);
-    void RsvpMaybeButton_Click(object sender, RoutedEventArgs e) => ViewModel.SetMyResponseCommand.Execute(AttendeeResponse.Maybe);
-    void RsvpNotGoingButton_Click(object sender, RoutedEventArgs e) => ViewModel.SetMyResponseCommand.Execute(AttendeeResponse.NotGoing);
+    void RsvpGoingButton_Click(object sender, RoutedEventArgs e) => ViewModel.SetMyResponseCommand.Execute(AttendeeResponse.going);
+    void RsvpMaybeButton_Click(object sender, RoutedEventArgs e) => ViewModel.SetMyResponseCommand.Execute(AttendeeResponse.maybe);
+    void RsvpNotGoingButton_Click(object sender, RoutedEventArgs e) => ViewModel.SetMyResponseCommand.Execute(AttendeeResponse.notGoing);
 
     void ApproveButton_Click(object sender, RoutedEventArgs e) => ViewModel.ApproveActivityCommand.Execute(null);
 
@@ -205,7 +205,7 @@ public sealed partial class ActivitiesPage : Page
         };
         foreach (var t in Enum.GetValues<ActivityType>())
             type.Items.Add(new ComboBoxItem { Content = ActivityTypeDisplay.Name(t), Tag = t });
-        // Index 0 is preselected so a type is normally chosen. The ActivityType.Other fallback
+        // Index 0 is preselected so a type is normally chosen. The ActivityType.other fallback
         // applies only when nothing is selected.
         type.SelectedIndex = 0;
 
@@ -219,9 +219,9 @@ public sealed partial class ActivitiesPage : Page
 
         // Modtagerkreds — kun de målgrupper man har adgang til at tildele.
         var audience = new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch };
-        // Without a current group, the assignable audiences are taken as for the Swimming
+        // Without a current group, the assignable audiences are taken as for the sports-club
         // category.
-        foreach (var a in ActivityAudienceDisplay.AssignableFor(ViewModel.Session.Group?.Category ?? GroupCategory.Swimming))
+        foreach (var a in ActivityAudienceDisplay.AssignableFor(ViewModel.Session.Group?.Category ?? GroupCategory.sportsClub))
             audience.Items.Add(new ComboBoxItem { Content = ActivityAudienceDisplay.Name(a), Tag = a });
         // If AssignableFor returns nothing, nothing gets selected, and the audience falls back to
         // the enum default.
@@ -277,14 +277,14 @@ public sealed partial class ActivitiesPage : Page
 
         var input = new NewActivityInput(
             title.Text.Trim(),
-            (type.SelectedItem as ComboBoxItem)?.Tag as ActivityType? ?? ActivityType.Other,
+            (type.SelectedItem as ComboBoxItem)?.Tag as ActivityType? ?? ActivityType.other,
             notes.Text,
             new DateTimeOffset(start, TimeZoneInfo.Local.GetUtcOffset(start)),
             new DateTimeOffset(end, TimeZoneInfo.Local.GetUtcOffset(end)),
             location.Text,
             (audience.SelectedItem as ComboBoxItem)?.Tag as ActivityAudience? ?? default,
             (visibility.SelectedItem as ComboBoxItem)?.Tag as ActivityAttendeeVisibility? ?? default,
-            AllowGuests: guests.IsChecked == true);
+            IsPaid: false, Price: null, MaxAttendees: null, AllowsGuests: guests.IsChecked == true);
 
         ViewModel.CreateActivityCommand.Execute(input);
     }

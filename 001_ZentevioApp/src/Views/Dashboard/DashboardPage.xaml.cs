@@ -1,4 +1,3 @@
-using Zentevio.App.Services;
 using Zentevio.Core.ViewModels.Dashboard;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;

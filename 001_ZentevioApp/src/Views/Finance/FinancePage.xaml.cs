@@ -63,10 +63,10 @@ public sealed partial class FinancePage : Page
         // default arm can return null, which hides the status border.
         var (text, busy) = ViewModel.PaymentPhase switch
         {
-            PaymentPhase.Connecting => ((string?)"Forbereder betaling...", true),
+            PaymentPhase.Preparing => ((string?)"Forbereder betaling...", true),
             PaymentPhase.Processing => ((string?)"Betalingen behandles...", true),
             PaymentPhase.Paid => ((string?)"Betalt ✓", false),
-            PaymentPhase.Indeterminate => ((string?)"Vi bekræfter stadig betalingen - tjek igen om lidt.", false),
+            PaymentPhase.StillConfirming => ((string?)"Vi bekræfter stadig betalingen - tjek igen om lidt.", false),
             PaymentPhase.Failed => ((string?)(ViewModel.PaymentErrorMessage ?? "Betalingen mislykkedes."), false),
             _ => ((string?)null, false),
         };

@@ -20,7 +20,6 @@ using Windows.ApplicationModel;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using CommunityToolkit.WinUI.UI.Controls;
-using Zentevio.Core.ViewModels.Home;
 using WinRT;
 
 namespace Zentevio.App.Views.Login;

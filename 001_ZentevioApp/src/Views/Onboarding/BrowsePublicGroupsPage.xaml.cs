@@ -1,4 +1,3 @@
-using Zentevio.App.Services;
 using Zentevio.Core.ViewModels.Onboarding;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;

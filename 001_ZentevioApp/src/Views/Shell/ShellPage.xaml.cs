@@ -45,7 +45,7 @@ public sealed partial class ShellPage : Page
         [SidebarDestination.Messages] = typeof(MessagesPage),
         [SidebarDestination.Posts] = typeof(PostsPage),
         [SidebarDestination.Files] = typeof(FilesPage),
-        [SidebarDestination.Finance] = typeof(FinancePage),
+        [SidebarDestination.Economy] = typeof(FinancePage),
         [SidebarDestination.Shop] = typeof(ShopPage),
         [SidebarDestination.Administration] = typeof(AdministrationPage),
         [SidebarDestination.Profile] = typeof(ProfilePage),

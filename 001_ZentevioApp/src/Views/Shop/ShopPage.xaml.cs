@@ -79,8 +79,8 @@ public sealed partial class ShopPage : Page
         {
             PaymentPhase.Preparing => ("Forbereder bestilling...", true),
             PaymentPhase.Processing => ("Betalingen behandles...", true),
-            PaymentPhase.Succeeded => ("Betalt ✓", false),
-            PaymentPhase.InconclusivePendingMembership => ("Vi bekræfter stadig betalingen - tjek igen om lidt.", false),
+            PaymentPhase.Paid => ("Betalt ✓", false),
+            PaymentPhase.StillConfirming => ("Vi bekræfter stadig betalingen - tjek igen om lidt.", false),
             PaymentPhase.Failed => (ViewModel.PaymentErrorMessage ?? "Betalingen mislykkedes.", false),
             _ => ((string?)null, false)
         };
@@ -109,7 +109,7 @@ public sealed partial class ShopPage : Page
             XamlRoot,
             App.Current.Host.Services.GetRequiredService<FirebaseOptions>().StripePublishableKey,
             checkout.Value.ClientSecret,
-            checkout.Value.ReturnUrl);
+            checkout.Value.ConnectedAccountId!);
 
         // The outcome is reported whether or not payment completed, so the view model decides the
         // final phase.
