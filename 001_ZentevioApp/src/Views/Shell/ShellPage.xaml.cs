@@ -75,11 +75,25 @@ public sealed partial class ShellPage : Page
 
         // Initialize først, derefter OnGroupReady hvis Loaded allerede har fyret.
         ViewModel.Initialize(group);
+        _ = RegisterForPushAsync();
 
         _pendingGroup = group;
         // Loaded may fire before or after this; whichever comes second calls OnGroupReady, so
         // header and menu are built exactly when both the group and the visual tree exist.
         if (_isLoaded) OnGroupReady();
+    }
+
+    // The user is signed in once the shell shows a group. Push is best effort: without a channel
+    // the app works as before, so any failure is dropped.
+    private static async Task RegisterForPushAsync()
+    {
+        try
+        {
+            await App.Current.Host.Services.GetRequiredService<IPushService>().RegisterForPushAsync();
+        }
+        catch
+        {
+        }
     }
 
     private void ShellPage_Loaded(object sender, RoutedEventArgs e)
