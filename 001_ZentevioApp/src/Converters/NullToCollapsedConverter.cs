@@ -7,7 +7,7 @@ namespace Zentevio.App.Converters;
 /// Collapses an element while its bound value is null or an empty string, e.g. an unset error
 /// message or a group not yet looked up. Bindings using it are one-way only.
 /// </summary>
-public sealed class NullToCollapsedConverter : IValueConverter
+public sealed partial class NullToCollapsedConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, string language) =>
         value is null or "" ? Visibility.Collapsed : Visibility.Visible;
