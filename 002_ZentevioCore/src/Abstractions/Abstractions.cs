@@ -86,8 +86,3 @@ public interface IPushService
     /// </summary>
     event EventHandler<string?> DeepLinkReceived;
 }
-
-public interface IAppFlowCoordinator
-{
-    Task ResolveAndNavigateAsync();
-}

@@ -347,24 +347,6 @@ public sealed class EventProgramItem
     public string StartDisplay => StartDateTime.ToDateTime().ToLocalTime().ToString("dd. MMM HH:mm");
 }
 
-/// <summary>
-/// Kategori for et <see cref="EventProgramItem"/> på en eventaktivitets tidslinje. Dansk visningsnavn findes på
-/// <see cref="EventProgramItemTypeDisplay"/>.
-/// </summary>
-public enum EventProgramItemType
-{
-    GENERAL,
-    MEETING,
-    MEAL,
-    TRANSPORT,
-    ACTIVITY,
-    MATCH,
-    BREAK,
-    CEREMONY,
-    SOCIAL,
-    OTHER,
-}
-
 public static class EventProgramItemTypeDisplay
 {
     public static string Name(EventProgramItemType type) => type switch
@@ -383,33 +365,6 @@ public static class EventProgramItemTypeDisplay
     };
 }
 
-/// <summary>
-/// Firestore's default enum conversion stores the numeric value, so new members go at the end and
-/// existing ones keep their position.
-/// </summary>
-public enum ActivityType
-{
-    training,
-    match,
-    tournament,
-    social,
-    meeting,
-    trip,
-    other,
-    camp,
-    project,
-}
-
-/// <summary>
-/// Only going takes a seat, see TakesUpSpot.
-/// </summary>
-public enum AttendeeResponse
-{
-    going,
-    notGoing,
-    maybe,
-}
-
 public static class AttendeeResponseDisplay
 {
     public static string Name(AttendeeResponse response) => response switch
@@ -422,28 +377,6 @@ public static class AttendeeResponseDisplay
 
     /// <summary>Kun et "kommer"-svar optager en plads – "kommer ikke"/"måske" gør ikke.</summary>
     public static bool TakesUpSpot(AttendeeResponse response) => response == AttendeeResponse.going;
-}
-
-/// <summary>Hvem der kan se en aktivitet.</summary>
-public enum ActivityAudience
-{
-    everyone,
-    adminsOnly,
-    /// <summary>Kun kasserere.</summary>
-    treasurer,
-    /// <summary>Kun trænere.</summary>
-    coach,
-    /// <summary>Kun holdledere.</summary>
-    teamLeader,
-    /// <summary>Kun ledere.</summary>
-    leader,
-}
-
-/// <summary>Hvem der må se listen over hvem der er tilmeldt og hvad de har svaret.</summary>
-public enum ActivityAttendeeVisibility
-{
-    everyone,
-    moderatorsOnly,
 }
 
 public static class ActivityAttendeeVisibilityDisplay
@@ -467,16 +400,6 @@ public static class ActivityAttendeeVisibilityDisplay
         ActivityAttendeeVisibility.moderatorsOnly => "Medlemmerne ser kun deres eget svar. Trænere, holdledere og admins ser hele listen.",
         _ => string.Empty,
     };
-}
-
-/// <summary>Om en aktivitet er offentliggjort eller afventer godkendelse.</summary>
-public enum ActivityApprovalStatus
-{
-    /// <summary>
-    /// A missing field is treated as approved via EffectiveApprovalStatus.
-    /// </summary>
-    approved,
-    pending,
 }
 
 public static class ActivityTypeDisplay

@@ -1,9 +1,0 @@
-namespace Zentevio.Core.Models;
-
-/// <summary>The three-phase status of an event.</summary>
-public enum EventHubStatus
-{
-    Upcoming,
-    Live,
-    Past,
-}
