@@ -339,6 +339,9 @@ public sealed class EventProgramItem
         ? null
         : home > away ? "Vundet" : home < away ? "Tabt" : "Uafgjort";
 
+    /// <summary>Et resultat er registreret, når begge scores er sat.</summary>
+    public bool HasResult => HomeScore is not null && AwayScore is not null;
+
     public string TypeDisplayName => Type is { } programItemType ? EventProgramItemTypeDisplay.Name(programItemType) : string.Empty;
 
     /// <summary>

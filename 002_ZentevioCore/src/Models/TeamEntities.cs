@@ -21,3 +21,29 @@ public enum TeamRole
     teamLeader,
     treasurer,
 }
+
+[FirestoreData]
+public sealed class Team
+{
+    [FirestoreDocumentId] public string Id { get; set; } = string.Empty;
+
+    [FirestoreProperty("groupId")] public string GroupId { get; set; } = string.Empty;
+
+    [FirestoreProperty("name")] public string Name { get; set; } = string.Empty;
+
+    // Colour for the team's marks; null falls back to the caller's colour.
+    [FirestoreProperty("colorHex")] public string? ColorHex { get; set; }
+
+    [FirestoreProperty("createdAt")] public Timestamp CreatedAt { get; set; }
+}
+
+/// <summary>
+/// Embedded inside Member.TeamMemberships, so it has no document id.
+/// </summary>
+[FirestoreData]
+public sealed class TeamMembership
+{
+    [FirestoreProperty("teamId")] public string TeamId { get; set; } = string.Empty;
+
+    [FirestoreProperty("role")] public TeamRole Role { get; set; }
+}
