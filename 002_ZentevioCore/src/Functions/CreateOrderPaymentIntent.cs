@@ -15,7 +15,7 @@ public sealed record OrderLineRequest(
 public sealed record CreateOrderPaymentIntentRequest(
     [property: JsonPropertyName("groupId")] string GroupId,
     [property: JsonPropertyName("items")] List<OrderLineRequest> Items,
-    [property: JsonPropertyName("shippingAddress")] string ShippingAddress);
+    [property: JsonPropertyName("shippingAddress")] string? ShippingAddress = null);
 
 /// <summary>
 /// The client secret and connected account id are both needed to confirm the payment against that

@@ -144,7 +144,7 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
       MaxAttendees = input.MaxAttendees,
       AllowsGuests = input.AllowsGuests,
       // Moderators skip the review step; everyone else routes through approval
-      ApprovalStatus = CanManage ? ActivityApprovalStatus.Approved : ActivityApprovalStatus.Pending
+      ApprovalStatus = CanManage ? ActivityApprovalStatus.approved : ActivityApprovalStatus.pending
     };
 
     return MutateAsync(() => _firestore.AddDocumentAsync($"groups/{group.Id}/activities", activity));

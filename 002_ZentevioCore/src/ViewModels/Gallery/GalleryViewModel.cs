@@ -133,7 +133,7 @@ public partial class GalleryViewModel : ObservableObject {
                 $"groups/{group.Id}/gallery/{itemId}.jpg",
                 stream,
                 upload.ContentType,
-                ownerUid: user.Uid);
+                uploadedBy: user.Uid);
             var item = new GalleryItem {
                 GroupId = group.Id,
                 FolderId = folder.Id,

@@ -107,8 +107,8 @@ public partial class ProfileViewModel : ObservableObject
                     Name: trimmedName,
                     Nickname: string.IsNullOrWhiteSpace(Nickname) ? null : Nickname.Trim(),
                     PhoneNumber: string.IsNullOrWhiteSpace(PhoneNumber) ? null : PhoneNumber.Trim(),
-                    NotificationsPrefs: null,
-                    RegionId: null,
+                    Address: null,
+                    ContactEmail: string.IsNullOrWhiteSpace(Email) ? null : Email.Trim(),
                     ShareContactInfoWithMembers: _shareContactInfoWithMembers));
         }
         catch (Exception ex)
