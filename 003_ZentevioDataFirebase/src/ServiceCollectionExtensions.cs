@@ -21,8 +21,8 @@ public static class ServiceCollectionExtensions
     /// </summary>
     public static IServiceCollection AddZentevioFirebaseServices(this IServiceCollection services, FirebaseOptions options)
     {
-        // Registering the options instance lets services built by type, such as FirestoreService,
-        // take it as a constructor dependency.
+        // Registering the options instance lets other services, such as the app's Google sign-in
+        // broker, resolve it from DI.
         services.AddSingleton(options);
         services.AddHttpClient();
 
