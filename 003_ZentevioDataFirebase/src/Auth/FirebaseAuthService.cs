@@ -16,6 +16,7 @@ public sealed class FirebaseAuthService : IAuthService
     private readonly IGoogleAuthBroker _googleAuthBroker;
     private readonly HttpClient _http;
     private readonly string _webApiKey;
+    private readonly string _identityToolkitBaseUrl;
 
     public FirebaseAuthService(
         FirebaseOptions options,
@@ -25,6 +26,7 @@ public sealed class FirebaseAuthService : IAuthService
         _googleAuthBroker = googleAuthBroker;
         _http = http;
         _webApiKey = options.WebApiKey;
+        _identityToolkitBaseUrl = options.IdentityToolkitBaseUrl;
 
         _client = new FirebaseAuthClient(new FirebaseAuthConfig
         {
@@ -130,7 +132,7 @@ public sealed class FirebaseAuthService : IAuthService
             // The API key goes in the query string, as the Identity Toolkit REST endpoint expects;
             // the user's ID token in the body identifies whose email to verify.
             using var response = await _http.PostAsJsonAsync(
-                $"https://identitytoolkit.googleapis.com/v1/accounts:sendOobCode?key={_webApiKey}",
+                $"{_identityToolkitBaseUrl}/v1/accounts:sendOobCode?key={_webApiKey}",
                 new { requestType = "VERIFY_EMAIL", idToken });
             // Turns a non-success status into an exception so it is swallowed by the catch below,
             // the same as a transport failure.
