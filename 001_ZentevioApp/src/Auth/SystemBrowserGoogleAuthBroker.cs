@@ -24,7 +24,7 @@ public sealed class SystemBrowserGoogleAuthBroker : IGoogleAuthBroker
         _http = http;
     }
 
-    public async Task<string> GetGoogleIdTokenAsync()
+    public async Task<string?> GetGoogleIdTokenAsync()
     {
         // 32 random bytes encode to a 43-character verifier. The challenge is the base64url
         // SHA-256 of its ASCII form, matching code_challenge_method=S256.

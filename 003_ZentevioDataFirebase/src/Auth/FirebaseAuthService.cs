@@ -109,7 +109,7 @@ public sealed class FirebaseAuthService : IAuthService
         return Task.CompletedTask;
     }
 
-    public async Task<string> GetIdTokenAsync(bool forceRefresh = false)
+    public async Task<string?> GetIdTokenAsync(bool forceRefresh = false)
     {
         // Throws rather than returning an empty token so backend calls fail before any request is
         // sent without a signed-in user.

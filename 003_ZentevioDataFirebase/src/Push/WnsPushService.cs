@@ -15,7 +15,7 @@ public sealed class WnsPushService : IPushService
         _authService = authService;
     }
 
-    public event EventHandler<string>? DeepLinkReceived;
+    public event EventHandler<string?>? DeepLinkReceived;
 
     public async Task RegisterForPushAsync()
     {
