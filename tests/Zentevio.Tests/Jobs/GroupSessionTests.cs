@@ -1,0 +1,79 @@
+using Zentevio.Core.Abstractions;
+using Zentevio.Core.Models;
+using Zentevio.Core.Navigation;
+using Zentevio.Core.ViewModels.Profile;
+using Zentevio.Core.ViewModels.Shell;
+using Zentevio.Tests.Support;
+
+namespace Zentevio.Tests.Jobs;
+
+[Collection(TestApp.Onboarding)]
+public class GroupSessionTests
+{
+    public GroupSessionTests() => TestApp.ResetOnboarding();
+
+    [Fact]
+    public async Task Opening_a_group_fills_the_session_and_scopes_activities_to_the_members_teams()
+    {
+        using var app = new TestApp();
+        var uid = await app.SignUpAsync();
+        async Task Seed(string path, object value) => await app.Db.Document($"groups/g1/{path}").SetAsync(value);
+        await app.Db.Document("groups/g1").SetAsync(new Group { Name = "FC Test", TeamScopedVisibilityEnabled = true });
+        await Seed("teams/t1", new Team { Name = "U12" });
+        await Seed("activities/a0", new Activity { Title = "For alle" });
+        await Seed("activities/a1", new Activity { Title = "U12-træning", TeamId = "t1" });
+        await Seed("activities/a2", new Activity { Title = "U14-træning", TeamId = "t2" });
+        await Seed("posts/p1", new Post { Text = "Velkommen" });
+        await Seed("galleryFolders/f1", new GalleryFolder { Name = "Sommer" });
+        await Seed("gallery/i1", new GalleryItem { FolderId = "f1" });
+        await Seed("products/on", new ShopProduct { Name = "Trøje", Active = true });
+        await Seed("products/off", new ShopProduct { Name = "Udgået" });
+        await Seed("documentFolders/d1", new DocumentFolder { Name = "Referater" });
+        await Seed("documents/doc1", new GroupDocument { FileName = "referat.pdf" });
+
+        var session = app.Get<ShellViewModel>().Session;
+        app.Get<ShellViewModel>().Initialize(new Group { Id = "g1" });
+        await TestApp.Until(() => session.IsInitialLoadComplete && session.Activities.Count == 3 && session.Documents.Count == 1);
+        Assert.Equal("FC Test", session.Group!.Name);
+        Assert.Equal(["t1", "p1", "f1", "i1", "on", "d1"], new[]
+        {
+            session.Teams.Single().Id, session.Posts.Single().Id, session.GalleryFolders.Single().Id,
+            session.GalleryItems.Single().Id, session.Products.Single().Id, session.DocumentFolders.Single().Id,
+        });
+
+        // Once the user is a member of t1, activities narrow to t1's and those without a team.
+        await Seed($"members/{uid}", new Member { Name = "Anna", UserId = uid, TeamId = "t1" });
+        await TestApp.Until(() => session.Members.Count == 1 && string.Join(",", session.Activities.Select(a => a.Id)) == "a0,a1");
+    }
+
+    [Fact]
+    public async Task A_missing_group_still_reports_readiness()
+    {
+        using var app = new TestApp();
+        await app.SignUpAsync();
+        var shell = app.Get<ShellViewModel>();
+        shell.Initialize(new Group { Id = "gone" });
+        await TestApp.Until(() => shell.Session.IsInitialLoadComplete);
+        Assert.Null(shell.Session.Group);
+    }
+
+    [Fact]
+    public async Task Signing_out_from_the_profile_returns_to_login_and_stops_the_session()
+    {
+        using var app = new TestApp();
+        var uid = await app.SignUpAsync();
+        app.Get<IOnboardingLocalState>().MarkWelcomeSeen();
+        await app.Db.Document($"groups/g1/members/{uid}").SetAsync(new Member { Name = "Anna", UserId = uid });
+        var shell = app.Get<ShellViewModel>();
+        shell.Initialize(new Group { Id = "g1" });
+        await TestApp.Until(() => shell.Session.Members.Count == 1);
+
+        await app.Get<ProfileViewModel>().SignOutCommand.ExecuteAsync(null);
+        Assert.False(app.Auth.IsSignedIn);
+        Assert.Equal(Routes.Login, app.Navigation.Last.Route);
+
+        await app.Db.Document("groups/g1/members/m2").SetAsync(new Member { Name = "Bo" });
+        await Task.Delay(300);
+        Assert.Single(shell.Session.Members);
+    }
+}
