@@ -94,6 +94,10 @@ public sealed class TestApp : IDisposable
 
     /// <summary>Local files (onboarding state, image cache) go to a temporary folder, not the home folder.</summary>
     [ModuleInitializer]
-    internal static void UseTemporaryLocalData() =>
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("zentevio-tests-").FullName);
+    internal static void UseTemporaryLocalData()
+    {
+        var folder = Directory.CreateTempSubdirectory("zentevio-tests-").FullName;
+        Directory.CreateDirectory(Path.Combine(folder, "Zentevio"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+    }
 }
