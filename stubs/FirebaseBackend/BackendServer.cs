@@ -23,6 +23,8 @@ public sealed class BackendServer : IAsyncDisposable
     /// <summary>Each area registers its functions; one line per area.</summary>
     private static readonly Action<FunctionTable>[] Areas =
     [
+        ProfileFunctions.Map,
+        ActivityFunctions.Map,
     ];
 
     private readonly WebApplication _app;
