@@ -25,6 +25,7 @@ public sealed class BackendServer : IAsyncDisposable
     [
         ProfileFunctions.Map,
         ActivityFunctions.Map,
+        TeamFundFunctions.Map,
     ];
 
     private readonly WebApplication _app;
