@@ -26,6 +26,7 @@ public sealed class BackendServer : IAsyncDisposable
         ProfileFunctions.Map,
         ActivityFunctions.Map,
         TeamFundFunctions.Map,
+        PaymentFunctions.Map,
     ];
 
     private readonly WebApplication _app;
