@@ -23,19 +23,19 @@ public sealed class TestApp : IDisposable
     private readonly ServiceProvider _services;
 
     public TestApp()
+        : this(NewProject())
     {
-        var id = Guid.NewGuid().ToString("N")[..12];
-        // Nothing listens on port 0, so a call that reaches for a server fails at once, on this machine.
-        Options = new FirebaseOptions
-        {
-            ProjectId = $"test-{id}",
-            WebApiKey = $"key-{id}",
-            AuthDomain = "127.0.0.1",
-            StorageBucket = $"test-{id}.appspot.com",
-            FunctionsBaseUrl = "http://127.0.0.1:0",
-            StorageBaseUrl = "http://127.0.0.1:0",
-            IdentityToolkitBaseUrl = "http://127.0.0.1:0",
-        };
+    }
+
+    /// <summary>A second device on the same project: the same database and accounts, its own signed-in user.</summary>
+    public TestApp(TestApp sameProject)
+        : this(sameProject.Options)
+    {
+    }
+
+    private TestApp(FirebaseOptions options)
+    {
+        Options = options;
 
         var services = new ServiceCollection();
         services.AddSingleton<IGoogleAuthBroker>(Google);
@@ -55,6 +55,22 @@ public sealed class TestApp : IDisposable
     }
 
     public FirebaseOptions Options { get; }
+
+    private static FirebaseOptions NewProject()
+    {
+        var id = Guid.NewGuid().ToString("N")[..12];
+        // Nothing listens on port 0, so a call that reaches for a server fails at once, on this machine.
+        return new FirebaseOptions
+        {
+            ProjectId = $"test-{id}",
+            WebApiKey = $"key-{id}",
+            AuthDomain = "127.0.0.1",
+            StorageBucket = $"test-{id}.appspot.com",
+            FunctionsBaseUrl = "http://127.0.0.1:0",
+            StorageBaseUrl = "http://127.0.0.1:0",
+            IdentityToolkitBaseUrl = "http://127.0.0.1:0",
+        };
+    }
 
     public RecordingNavigation Navigation { get; } = new();
 
