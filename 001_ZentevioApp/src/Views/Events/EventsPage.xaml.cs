@@ -407,7 +407,7 @@ public sealed partial class EventsPage : Page
         // item are not sent.
         if (existing is null)
         {
-            ViewModel.CreateProgramItemCommand.Execute(new NewProgramItemInput(
+            ViewModel.CreateProgramItemCommand.Execute(new EventsViewModel.NewProgramItemInput(
                 title.Text.Trim(),
                 notes.Text,
                 new DateTimeOffset(localDateTime, utcOffset),
@@ -417,7 +417,7 @@ public sealed partial class EventsPage : Page
         }
         else
         {
-            ViewModel.UpdateProgramItemCommand.Execute(new UpdateProgramItemInput(
+            ViewModel.UpdateProgramItemCommand.Execute(new EventsViewModel.UpdateProgramItemInput(
                 existing.Id,
                 title.Text.Trim(),
                 notes.Text,
