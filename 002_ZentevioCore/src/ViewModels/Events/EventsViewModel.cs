@@ -112,7 +112,7 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
         SelectedEvent is { } a ? EventHubStatusResolver.Status(a, System.DateTime.UtcNow) : (EventHubStatus?)null;
 
     /// <summary>Antalet konfirmerade deltagare i det valda arrangemanget.</summary>
-    public int ConfirmedCount => Attendees.Count(a => a.SeatCount > 0);
+    public int ConfirmedCount => Attendees.Count(a => a.SeatCount > 0 && a.IsConfirmed && !a.IsOnWaitlist);
 
     /// <summary>Antalet på väntelistan i det valda arrangemanget.</summary>
     public int WaitlistCount => Attendees.Count(a => a.IsOnWaitlist);
@@ -338,9 +338,8 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
             attendees =>
             {
                 Attendees = attendees;
-                // Confirmed means at least one seat is held, and the waitlist is counted
-                // separately. One attendee can add to both counts only if the data sets both
-                // values.
+                // Confirmed means an approved answer that holds a seat off the waitlist; the
+                // waitlist is counted separately.
                 OnPropertyChanged(nameof(ConfirmedCount));
                 OnPropertyChanged(nameof(WaitlistCount));
             },
