@@ -103,15 +103,18 @@ public partial class TeamsViewModel : ObservableObject
         // left pointing at a deleted team.
         await MutateAsync(async () =>
         {
-            // Removes the teamId field outright rather than setting it to null. The same map is
-            // reused for members and activities.
+            // Removes the teamId field outright rather than setting it to null.
             var detach = new Dictionary<string, object?> { ["teamId"] = FieldValue.Delete };
 
-            // Only members whose TeamId matches are updated here. AllTeamIds, which MemberCount
-            // reads, is not touched.
-            foreach (var member in Session.Members.Where(m => m.TeamId == team.Id))
+            // Members on the team through the legacy TeamId or a team membership let go of both;
+            // their other memberships are written back.
+            foreach (var member in Session.Members.Where(m => m.AllTeamIds.Contains(team.Id)))
             {
-                await _firestore.UpdateAsync($"groups/{group.Id}/members/{member.Uid}", detach);
+                var fields = new Dictionary<string, object?>(member.TeamId == team.Id ? detach : [])
+                {
+                    ["teamMemberships"] = (member.TeamMemberships ?? []).Where(t => t.TeamId != team.Id).ToList(),
+                };
+                await _firestore.UpdateAsync($"groups/{group.Id}/members/{member.Uid}", fields);
             }
 
             foreach (var activity in Session.Activities.Where(a => a.TeamId == team.Id))
