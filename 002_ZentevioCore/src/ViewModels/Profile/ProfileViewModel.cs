@@ -77,7 +77,7 @@ public partial class ProfileViewModel : ObservableObject
             Nickname = user?.Nickname ?? string.Empty;
             PhoneNumber = user?.PhoneNumber ?? string.Empty;
             // Falls back to the account e-mail when the profile document has none.
-            Email = user?.Email ?? _authService.CurrentUser?.Email ?? string.Empty;
+            Email = user?.Email is { Length: > 0 } email ? email : _authService.CurrentUser?.Email ?? string.Empty;
             LanguageTag = _localization.LanguageTag;
             _shareContactInfoWithMembers = user?.ShareContactInfoWithMembers ?? false;
         }
