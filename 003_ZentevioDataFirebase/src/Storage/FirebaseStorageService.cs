@@ -8,7 +8,7 @@ using Zentevio.Core.Abstractions;
 namespace Zentevio.Data.Firebase.Storage;
 
 /// <summary>
-/// Uploads to Firebase Storage via the REST API at <c>https://firebasestorage.googleapis.com</c>,
+/// Uploads to Firebase Storage via the REST API at <see cref="Config.FirebaseOptions.StorageBaseUrl"/>,
 /// then polls the object's metadata until the server-side scan marks it clean.
 /// </summary>
 public sealed class FirebaseStorageService : IStorageService
@@ -24,6 +24,7 @@ public sealed class FirebaseStorageService : IStorageService
     private readonly HttpClient _http;
     private readonly IAuthService _authService;
     private readonly string _bucket;
+    private readonly string _host;
 
     public FirebaseStorageService(
         HttpClient http,
@@ -33,6 +34,7 @@ public sealed class FirebaseStorageService : IStorageService
         _http = http;
         _authService = authService;
         _bucket = options.StorageBucket;
+        _host = options.StorageBaseUrl.TrimEnd('/');
     }
 
     public async Task<string> UploadAsync(
@@ -67,7 +69,7 @@ public sealed class FirebaseStorageService : IStorageService
 
         using var uploadRequest = new HttpRequestMessage(
             HttpMethod.Post,
-            $"https://firebasestorage.googleapis.com/v0/b/{_bucket}/o?uploadType=multipart")
+            $"{_host}/v0/b/{_bucket}/o?uploadType=multipart")
         {
             Content = multipart,
         };
@@ -85,7 +87,7 @@ public sealed class FirebaseStorageService : IStorageService
             await Task.Delay(PollInterval, ct);
             using var pollRequest = new HttpRequestMessage(
                 HttpMethod.Get,
-                $"https://firebasestorage.googleapis.com/v0/b/{_bucket}/o/{encodedPath}");
+                $"{_host}/v0/b/{_bucket}/o/{encodedPath}");
             pollRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", idToken);
             using var pollResponse = await _http.SendAsync(pollRequest, ct);
             // A failed poll throws at once instead of being retried.
@@ -106,7 +108,7 @@ public sealed class FirebaseStorageService : IStorageService
             // This only runs once the status is clean. GetProperty throws if downloadTokens is
             // absent.
             var token = metadata.GetProperty("downloadTokens").GetString()!;
-            return $"https://firebasestorage.googleapis.com/v0/b/{_bucket}/o/{encodedPath}?alt=media&token={token}";
+            return $"{_host}/v0/b/{_bucket}/o/{encodedPath}?alt=media&token={token}";
         }
 
         // The uploaded object is not deleted here and stays in the bucket with its last scan
@@ -121,7 +123,7 @@ public sealed class FirebaseStorageService : IStorageService
         var encodedPath = Uri.EscapeDataString(storagePath);
         using var request = new HttpRequestMessage(
             HttpMethod.Delete,
-            $"https://firebasestorage.googleapis.com/v0/b/{_bucket}/o/{encodedPath}");
+            $"{_host}/v0/b/{_bucket}/o/{encodedPath}");
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", idToken);
         using var response = await _http.SendAsync(request, ct);
         // Treating a missing object as success lets repeated or late deletes finish quietly.
