@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using FirebaseBackend;
 using Google.Cloud.Firestore;
 using Microsoft.Extensions.DependencyInjection;
 using Zentevio.Core.Abstractions;
@@ -21,10 +22,19 @@ public sealed class TestApp : IDisposable
     public const string Onboarding = "Onboarding";
 
     private readonly ServiceProvider _services;
+    private BackendServer? _backend;
 
     public TestApp()
-        : this(NewProject())
+        : this(NewProject($"test-{Guid.NewGuid():N}"[..17]))
     {
+    }
+
+    /// <summary>An app whose functions, Storage and Identity Toolkit are the backend stand-in, started on this machine for its project.</summary>
+    public static async Task<TestApp> WithBackendAsync()
+    {
+        var projectId = $"test-{Guid.NewGuid():N}"[..17];
+        var backend = await BackendServer.StartAsync(projectId);
+        return new TestApp(NewProject(projectId, backend)) { _backend = backend };
     }
 
     /// <summary>A second device on the same project: the same database and accounts, its own signed-in user.</summary>
@@ -56,19 +66,18 @@ public sealed class TestApp : IDisposable
 
     public FirebaseOptions Options { get; }
 
-    private static FirebaseOptions NewProject()
+    private static FirebaseOptions NewProject(string projectId, BackendServer? backend = null)
     {
-        var id = Guid.NewGuid().ToString("N")[..12];
         // Nothing listens on port 0, so a call that reaches for a server fails at once, on this machine.
         return new FirebaseOptions
         {
-            ProjectId = $"test-{id}",
-            WebApiKey = $"key-{id}",
+            ProjectId = projectId,
+            WebApiKey = $"key-{projectId}",
             AuthDomain = "127.0.0.1",
-            StorageBucket = $"test-{id}.appspot.com",
-            FunctionsBaseUrl = "http://127.0.0.1:0",
-            StorageBaseUrl = "http://127.0.0.1:0",
-            IdentityToolkitBaseUrl = "http://127.0.0.1:0",
+            StorageBucket = $"{projectId}.appspot.com",
+            FunctionsBaseUrl = backend?.FunctionsBaseUrl ?? "http://127.0.0.1:0",
+            StorageBaseUrl = backend?.StorageBaseUrl ?? "http://127.0.0.1:0",
+            IdentityToolkitBaseUrl = backend?.IdentityToolkitBaseUrl ?? "http://127.0.0.1:0",
         };
     }
 
@@ -87,7 +96,11 @@ public sealed class TestApp : IDisposable
     public async Task<string> SignUpAsync(string email = "anna@example.dk") =>
         (await Auth.SignUpWithEmailPasswordAsync(email, "hemmelig1")).Uid;
 
-    public void Dispose() => _services.Dispose();
+    public void Dispose()
+    {
+        _services.Dispose();
+        _backend?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+    }
 
     /// <summary>Waits for a condition that listeners fulfil on thread-pool threads.</summary>
     public static async Task Until(Func<bool> condition, int timeoutMs = 5000)
