@@ -116,7 +116,7 @@ public class FunctionsJobTests
         var intent = await finance.PrepareCardPaymentAsync(finance.MyFees[0]);
         Assert.StartsWith("pi_", intent!.Value.ClientSecret);
         Assert.StartsWith("acct_", intent.Value.ConnectedAccountId);
-        finance.HandleCardPaymentOutcome(true, null);
+        finance.HandleCardPaymentOutcome(true, null!);
         await Task.Delay(500);
         Assert.Equal(PaymentPhase.Processing, finance.PaymentPhase);
         Assert.False(finance.MyFees[0].IsPaid);
