@@ -17,13 +17,9 @@ public class FunctionsJobTests
     internal static async Task<string> OpenGroupAsync(TestApp app, string email, Member member)
     {
         var uid = await app.SignUpAsync(email);
-        await app.Db.Document("groups/g1").SetAsync(new Group { Name = "FC Test", Plan = GroupPlan.klub });
-        await app.Db.Document("groups/g1/teams/t1").SetAsync(new Team { Name = "U12" });
-        member.UserId = uid;
-        await app.Db.Document($"groups/g1/members/{uid}").SetAsync(member);
-        var session = app.Get<ShellViewModel>().Session;
-        app.Get<ShellViewModel>().Initialize(new Group { Id = "g1" });
-        await TestApp.Until(() => session.Group is not null && session.Teams.Count == 1 && session.Members.Any(m => m.Uid == uid));
+        await app.Seed("teams/t1", new Team { Name = "U12" });
+        var session = await app.OpenGroupAsync(uid, member, new Group { Name = "FC Test", Plan = GroupPlan.klub });
+        await TestApp.Until(() => session.Teams.Count == 1);
         return uid;
     }
 
