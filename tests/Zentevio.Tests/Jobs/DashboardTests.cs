@@ -12,7 +12,6 @@ public class DashboardTests
     {
         using var app = new TestApp();
         var uid = await app.SignUpAsync();
-        var session = await app.OpenGroupAsync(uid, new Member { Name = "Anna" });
         await app.Seed("activities/past", new Activity { Title = "Forbi", StartDate = InDays(-1) });
         await app.Seed("activities/board", new Activity { Title = "Bestyrelse", StartDate = InDays(0.5), Audience = ActivityAudience.adminsOnly });
         for (var i = 1; i <= 6; i++)
@@ -21,8 +20,10 @@ public class DashboardTests
             await app.Seed($"posts/p{i}", new Post { Text = $"Opslag {i}", CreatedAt = InDays(-i) });
         }
 
+        // Seeded before the group opens, so the feed is built once from the complete data.
+        var session = await app.OpenGroupAsync(uid, new Member { Name = "Anna" });
+        await TestApp.Until(() => session.Activities.Count == 8 && session.Posts.Count == 6);
         var dashboard = app.Get<DashboardViewModel>();
-        await TestApp.Until(() => session.Activities.Count == 8 && session.Posts.Count == 6 && dashboard.RecentPosts.Count == 4);
         Assert.Equal("a1", dashboard.NextActivity!.Id);
         Assert.Equal(["a2", "a3", "a4", "a5"], dashboard.LaterActivities.Select(a => a.Id));
         Assert.Equal(["p1", "p2", "p3", "p4"], dashboard.RecentPosts.Select(p => p.Id));
