@@ -27,6 +27,8 @@ public sealed class BackendServer : IAsyncDisposable
         ActivityFunctions.Map,
         TeamFundFunctions.Map,
         PaymentFunctions.Map,
+        MemberFunctions.Map,
+        ConversationFunctions.Map,
     ];
 
     private readonly WebApplication _app;
