@@ -1,4 +1,5 @@
 using Zentevio.Core.Models;
+using Zentevio.Core.Stores;
 using Zentevio.Core.ViewModels.Administration;
 using Zentevio.Tests.Support;
 using static Zentevio.Tests.Support.TestApp;
@@ -11,13 +12,13 @@ public class AdministrationTests
     public async Task A_moderator_approves_and_rejects_join_requests_and_a_plain_member_sees_none()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
         foreach (var (uid, name) in new[] { ("u2", "Bo"), ("u3", "Cai") })
         {
             await app.Db.Document($"groups/g1/joinRequests/{uid}").SetAsync(new JoinRequest { GroupId = "g1", UserId = uid, UserName = name });
         }
         // A coach moderates a team, which is enough here.
-        var session = await app.OpenGroupAsync(new Member { Name = "Anna", TeamMemberships = [new() { TeamId = "t1", Role = TeamRole.coach }] });
+        await FunctionsJobTests.OpenGroupAsync(app, "anna@example.dk", new Member { Name = "Anna", TeamMemberships = [new() { TeamId = "t1", Role = TeamRole.coach }] });
+        var session = app.Get<GroupSessionStore>();
         using var admin = app.Get<AdministrationViewModel>();
         await Until(() => admin.JoinRequests.Count == 2);
         Assert.True(admin.IsModerator);
@@ -30,9 +31,8 @@ public class AdministrationTests
         Assert.Null(admin.ErrorMessage);
 
         using var plain = new TestApp(app);
-        await plain.SignUpAsync("dan@example.dk");
         await app.Db.Document("groups/g1/joinRequests/u4").SetAsync(new JoinRequest { GroupId = "g1", UserId = "u4", UserName = "Dea" });
-        await plain.OpenGroupAsync(new Member { Name = "Dan" }, memberCount: 3);
+        await FunctionsJobTests.OpenGroupAsync(plain, "dan@example.dk", new Member { Name = "Dan" });
         using var notModerator = plain.Get<AdministrationViewModel>();
         Assert.False(notModerator.IsModerator);
         await notModerator.RejectJoinRequestCommand.ExecuteAsync(new JoinRequest { Id = "u4" });

@@ -8,14 +8,16 @@ namespace Zentevio.Tests.Jobs;
 
 public class MembersTests
 {
-    /// <summary>Anna (the signed-in user, given), Bo the leader on t1, Cai on t2 and Cai's child Dina.</summary>
-    private static async Task<MembersViewModel> OpenMembersAsync(TestApp app, Member me)
+    /// <summary>Bo the leader on t1, Cai on t2 and Cai's child Dina, then the signed-in user (given) opens the group.</summary>
+    private static async Task<MembersViewModel> OpenMembersAsync(TestApp app, string email, Member me)
     {
-        await app.AddMemberAsync("bo", new Member { Name = "Bo", Title = "leader", TeamId = "t1" });
-        await app.AddMemberAsync("cai", new Member { Name = "Cai", TeamMemberships = [new() { TeamId = "t2" }] });
-        await app.AddMemberAsync("d1", new Member { Name = "Dina", DependentId = "d1", GuardianUserIds = ["cai"] });
-        await app.OpenGroupAsync(me, memberCount: 4);
-        return app.Get<MembersViewModel>();
+        await app.Db.Document("groups/g1/members/bo").SetAsync(new Member { Name = "Bo", UserId = "bo", Title = "leader", TeamId = "t1" });
+        await app.Db.Document("groups/g1/members/cai").SetAsync(new Member { Name = "Cai", UserId = "cai", TeamMemberships = [new() { TeamId = "t2" }] });
+        await app.Db.Document("groups/g1/members/d1").SetAsync(new Member { Name = "Dina", DependentId = "d1", GuardianUserIds = ["cai"] });
+        await FunctionsJobTests.OpenGroupAsync(app, email, me);
+        var members = app.Get<MembersViewModel>();
+        await Until(() => members.FilteredMembers.Count >= 4);
+        return members;
     }
 
     private static async Task<Member?> StoredAsync(TestApp app, string uid) =>
@@ -25,8 +27,7 @@ public class MembersTests
     public async Task The_list_is_filtered_by_search_text_role_and_team()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
-        var members = await OpenMembersAsync(app, new Member { Name = "Anna", IsAdmin = true });
+        var members = await OpenMembersAsync(app, "anna@example.dk", new Member { Name = "Anna", IsAdmin = true });
         string Names() => string.Join(",", members.FilteredMembers.Select(m => m.Name));
 
         Assert.Equal("Anna,Bo,Cai,Dina", Names());
@@ -54,8 +55,7 @@ public class MembersTests
     public async Task An_admin_sets_a_title_and_toggles_admin()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
-        var members = await OpenMembersAsync(app, new Member { Name = "Anna", IsAdmin = true });
+        var members = await OpenMembersAsync(app, "anna@example.dk", new Member { Name = "Anna", IsAdmin = true });
         Assert.True(members.CanAdminister);
         members.SelectedMember = members.FilteredMembers.Single(m => m.Name == "Cai");
 
@@ -71,8 +71,7 @@ public class MembersTests
     public async Task A_moderator_moves_and_removes_members_one_or_several_and_a_plain_member_cannot()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
-        var members = await OpenMembersAsync(app, new Member { Name = "Anna" });
+        var members = await OpenMembersAsync(app, "anna@example.dk", new Member { Name = "Anna" });
         members.SelectedMember = members.FilteredMembers.Single(m => m.Name == "Bo");
         members.SelectedMembers = members.FilteredMembers.Where(m => m.Name is "Bo" or "Cai").ToList();
         await members.SetTeamCommand.ExecuteAsync(null);
@@ -84,9 +83,9 @@ public class MembersTests
 
         // Lea, a leader, moderates.
         using var leader = new TestApp(app);
-        await leader.SignUpAsync("lea@example.dk");
-        await leader.OpenGroupAsync(new Member { Name = "Lea", Title = "leader" }, memberCount: 5);
+        await FunctionsJobTests.OpenGroupAsync(leader, "lea@example.dk", new Member { Name = "Lea", Title = "leader" });
         var moderated = leader.Get<MembersViewModel>();
+        await Until(() => moderated.FilteredMembers.Count == 5);
         Assert.Equal((true, false), (moderated.CanManage, moderated.CanAdminister));
         moderated.SelectedMember = moderated.FilteredMembers.Single(m => m.Name == "Cai");
         await moderated.SetTeamCommand.ExecuteAsync("t1");
@@ -104,5 +103,36 @@ public class MembersTests
         await Until(() => moderated.FilteredMembers.Count == 2);
         Assert.Equal(["bo", leader.Auth.CurrentUser!.Uid], moderated.FilteredMembers.Select(m => m.Uid));
         Assert.Null(moderated.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task A_guardian_adds_a_new_child_enrols_an_existing_one_sees_its_guardians_and_removes_one()
+    {
+        using var app = await TestApp.WithBackendAsync();
+        await app.Db.Document("groups/g1/members/cai").SetAsync(new Member { Name = "Cai", UserId = "cai" });
+        var anna = await FunctionsJobTests.OpenGroupAsync(app, "anna@example.dk", new Member { Name = "Anna" });
+        // Ella, Anna's and Cai's child, is in another group already.
+        await app.Db.Document("dependents/ella").SetAsync(new Dependent { Name = "Ella", GuardianUserIds = [anna, "cai"] });
+        await app.Db.Document("groups/g2").SetAsync(new Group { Name = "Svømning" });
+        await app.Db.Document("groups/g2/members/ella").SetAsync(new Member { Name = "Ella", DependentId = "ella", GuardianUserIds = [anna, "cai"] });
+        var members = app.Get<MembersViewModel>();
+
+        await members.AddDependentCommand.ExecuteAsync(new NewDependentInput(" Dina ", new DateTimeOffset(2018, 5, 1, 0, 0, 0, TimeSpan.Zero)));
+        var mine = await members.MyDependentsAsync();
+        var dina = mine.Single(d => d.Name == "Dina");
+        Assert.Equal((2, new DateTime(2018, 5, 1)), (mine.Count, dina.BirthDate!.Value.ToDateTime()));
+        Assert.Equal([anna], dina.GuardianUserIds);
+        await members.EnrollExistingDependentCommand.ExecuteAsync(mine.Single(d => d.Name == "Ella"));
+        Assert.Null(members.ErrorMessage);
+        members.RoleFilter = MemberRoleFilter.Children;
+        await Until(() => members.FilteredMembers.Count == 2);
+        var ella = members.FilteredMembers[1];
+        Assert.Equal(["Anna", "Cai"], members.GuardianDisplayNames(ella).Select(g => g.DisplayName));
+
+        await members.RemoveGuardianCommand.ExecuteAsync(new RemoveGuardianInput(ella.DependentId!, "cai"));
+        Assert.Null(members.ErrorMessage);
+        await Until(() => members.FilteredMembers[1].GuardianUserIds!.Count == 1);
+        Assert.Equal([anna], (await app.Db.Document("groups/g2/members/ella").GetSnapshotAsync()).ConvertTo<Member>().GuardianUserIds!);
+        Assert.Equal([anna], (await members.MyDependentsAsync()).Single(d => d.Id == "ella").GuardianUserIds);
     }
 }

@@ -12,9 +12,8 @@ public class PostsTests
     public async Task The_feed_is_newest_first_and_a_post_is_written_reacted_to_and_deleted()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
         await app.Db.Document("groups/g1/posts/old").SetAsync(new Post { AuthorId = "x", Text = "Gammel", CreatedAt = Timestamp.FromDateTime(DateTime.UtcNow.AddDays(-1)) });
-        var session = await app.OpenGroupAsync(new Member { Name = "Anna" });
+        await FunctionsJobTests.OpenGroupAsync(app, "anna@example.dk", new Member { Name = "Anna" });
         var posts = app.Get<PostsViewModel>();
 
         await posts.CreatePostCommand.ExecuteAsync("  Hej alle ");
@@ -31,7 +30,7 @@ public class PostsTests
         // Not the author nor a moderator: the other post stays.
         await posts.DeletePostCommand.ExecuteAsync(posts.SortedPosts[1]);
         await posts.DeletePostCommand.ExecuteAsync(mine);
-        await Until(() => session.Posts.Count == 1);
+        await Until(() => posts.SortedPosts.Count == 1);
         Assert.Equal("old", posts.SortedPosts.Single().Id);
         Assert.Null(posts.ErrorMessage);
     }
@@ -40,8 +39,7 @@ public class PostsTests
     public async Task Comments_are_shown_written_and_deleted_by_their_author_or_a_moderator_and_counted()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
-        await app.OpenGroupAsync(new Member { Name = "Anna" });
+        await FunctionsJobTests.OpenGroupAsync(app, "anna@example.dk", new Member { Name = "Anna" });
         var posts = app.Get<PostsViewModel>();
         await posts.CreatePostCommand.ExecuteAsync("Kamp lørdag");
         await Until(() => posts.SortedPosts.Count == 1);
@@ -51,8 +49,7 @@ public class PostsTests
         await posts.AddCommentCommand.ExecuteAsync(new(post, "Jeg kommer"));
 
         using var leader = new TestApp(app);
-        await leader.SignUpAsync("lea@example.dk");
-        await leader.OpenGroupAsync(new Member { Name = "Lea", Title = "leader" }, memberCount: 2);
+        await FunctionsJobTests.OpenGroupAsync(leader, "lea@example.dk", new Member { Name = "Lea", Title = "leader" });
         var moderated = leader.Get<PostsViewModel>();
         await Until(() => moderated.SortedPosts.SingleOrDefault()?.CommentCount == 1);
         await moderated.ToggleCommentsCommand.ExecuteAsync(moderated.SortedPosts[0]);
@@ -74,10 +71,9 @@ public class PostsTests
     public async Task An_events_journal_shows_its_posts_and_takes_a_new_entry()
     {
         using var app = new TestApp();
-        await app.SignUpAsync();
         await app.Db.Document("groups/g1/posts/both").SetAsync(new Post { Text = "Også i feedet", ActivityId = "a1", Visibility = PostVisibilitySurface.BOTH });
         await app.Db.Document("groups/g1/posts/other").SetAsync(new Post { Text = "Andet stævne", ActivityId = "a2", Visibility = PostVisibilitySurface.EVENT_JOURNAL });
-        await app.OpenGroupAsync(new Member { Name = "Anna" });
+        await FunctionsJobTests.OpenGroupAsync(app, "anna@example.dk", new Member { Name = "Anna" });
         var journal = app.Get<PostsViewModel>();
 
         await journal.CreateJournalPostCommand.ExecuteAsync(new("a1", "Første dag gik godt"));
