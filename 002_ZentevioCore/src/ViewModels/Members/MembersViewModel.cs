@@ -112,11 +112,20 @@ public partial class MembersViewModel : ObservableObject
                 Session.Members.FirstOrDefault(m => m.UserId == uid || m.Uid == uid)?.Name ?? "Ukendt forælder"))
             .ToList();
 
-    /// <summary>The children the signed-in user is a guardian of, in any group; empty when signed out.</summary>
-    public async Task<IReadOnlyList<Dependent>> MyDependentsAsync() =>
-        _authService.CurrentUser?.Uid is { } uid
-            ? await _firestore.GetCollectionWhereArrayContains<Dependent>("dependents", "guardianUserIds", uid)
-            : [];
+    /// <summary>
+    /// The children the signed-in user is a guardian of, in any group; empty when signed out. The page
+    /// awaits this in an event handler, so a failed read becomes ErrorMessage and an empty list.
+    /// </summary>
+    public async Task<IReadOnlyList<Dependent>> MyDependentsAsync()
+    {
+        IReadOnlyList<Dependent> mine = [];
+        if (_authService.CurrentUser?.Uid is { } uid)
+        {
+            await MutateAsync(async () =>
+                mine = await _firestore.GetCollectionWhereArrayContains<Dependent>("dependents", "guardianUserIds", uid));
+        }
+        return mine;
+    }
 
     [RelayCommand]
     private Task SetTitleAsync(string? title)
