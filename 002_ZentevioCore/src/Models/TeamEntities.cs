@@ -34,6 +34,12 @@ public sealed class Team
     // Colour for the team's marks; null falls back to the caller's colour.
     [FirestoreProperty("colorHex")] public string? ColorHex { get; set; }
 
+    [FirestoreProperty("ageGroup")] public string? AgeGroup { get; set; }
+
+    [FirestoreProperty("level")] public string? Level { get; set; }
+
+    [FirestoreProperty("genderMix")] public TeamGenderMix? GenderMix { get; set; }
+
     [FirestoreProperty("createdAt")] public Timestamp CreatedAt { get; set; }
 }
 
