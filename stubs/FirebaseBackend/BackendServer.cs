@@ -27,6 +27,7 @@ public sealed class BackendServer : IAsyncDisposable
         ActivityFunctions.Map,
         TeamFundFunctions.Map,
         PaymentFunctions.Map,
+        OnboardingFunctions.Map,
     ];
 
     private readonly WebApplication _app;
