@@ -28,6 +28,8 @@ public sealed class BackendServer : IAsyncDisposable
         TeamFundFunctions.Map,
         PaymentFunctions.Map,
         OnboardingFunctions.Map,
+        MemberFunctions.Map,
+        ConversationFunctions.Map,
     ];
 
     private readonly WebApplication _app;
