@@ -67,7 +67,7 @@ public static class MemberFunctions
 
     /// <summary>
     /// Takes the guardian off the child and off its member document in every group. A guardian of the child
-    /// or a moderator of the group may; the last guardian stays, so someone can still act for the child.
+    /// or a moderator of the group may.
     /// </summary>
     private static async Task<object?> RemoveGuardianAsync(CallContext context, JsonElement data)
     {
@@ -84,10 +84,6 @@ public static class MemberFunctions
         if (!child.GuardianUserIds.Contains(guardianId))
         {
             throw CallableException.NotFound("Personen er ikke forælder til barnet.");
-        }
-        if (child.GuardianUserIds.Count == 1)
-        {
-            throw CallableException.Precondition($"{child.Name} skal have mindst én forælder.");
         }
 
         var guardians = child.GuardianUserIds.Where(id => id != guardianId).ToList();
