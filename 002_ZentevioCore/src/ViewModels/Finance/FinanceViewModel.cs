@@ -209,7 +209,7 @@ public partial class FinanceViewModel : ObservableObject, System.IDisposable
     /// the backend instead of flipping to Paid directly. when not completed, a null
     /// [errorMessage] returns to Idle, otherwise the phase becomes Failed.
     /// </summary>
-    public void HandleCardPaymentOutcome(bool completed, string errorMessage)
+    public void HandleCardPaymentOutcome(bool completed, string? errorMessage)
     {
         if (!completed)
         {
