@@ -18,6 +18,9 @@ public class OnboardingTests
     public async Task New_user_completes_the_profile_creates_a_club_with_a_first_team_and_next_start_opens_it()
     {
         using var app = await TestApp.WithBackendAsync();
+        await app.Get<IAppFlowCoordinator>().ResolveAndNavigateAsync();
+        app.Get<WelcomeViewModel>().ContinueCommand.Execute(null);
+        Assert.True(app.Get<IOnboardingLocalState>().HasSeenWelcome);
         var uid = await app.SignUpAsync();
         await app.Get<IAppFlowCoordinator>().ResolveAndNavigateAsync();
         await CompleteProfileAsync(app, " Anna Holm ");
@@ -36,7 +39,7 @@ public class OnboardingTests
         ready.ContinueCommand.Execute(null);
 
         Assert.Equal(
-            [Routes.ProfileCompletion, Routes.OnboardingChoice, Routes.CreateGroup, Routes.CreateFirstTeam, Routes.GroupReady, Routes.Shell],
+            [Routes.Welcome, Routes.Login, Routes.ProfileCompletion, Routes.OnboardingChoice, Routes.CreateGroup, Routes.CreateFirstTeam, Routes.GroupReady, Routes.Shell],
             app.Navigation.Visits.Select(v => v.Route));
         var user = (await app.Db.Document($"users/{uid}").GetSnapshotAsync()).ConvertTo<AppUser>();
         Assert.Equal(("Anna Holm", "anna@example.dk"), (user.Name, user.Email));
