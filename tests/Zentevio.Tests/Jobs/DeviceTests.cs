@@ -45,12 +45,13 @@ public class DeviceTests
         {
             first.Get<IImageCache>().Store(key, bytes);
             Assert.Equal(bytes, first.Get<IImageCache>().GetBytes(key));
+            // The file is written in the background; a restart comes after it is on disk.
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zentevio", "ImageCache");
+            await TestApp.Until(() => Directory.GetFiles(folder).Any(f => new FileInfo(f).Length == bytes.Length));
         }
 
-        // A new app has an empty memory cache, so the bytes come from the file written in the background.
+        // A new app has an empty memory cache, so the bytes come from the file.
         using var second = new TestApp();
-        var cache = second.Get<IImageCache>();
-        await TestApp.Until(() => cache.GetBytes(key) is not null);
-        Assert.Equal(bytes, cache.GetBytes(key));
+        Assert.Equal(bytes, second.Get<IImageCache>().GetBytes(key));
     }
 }

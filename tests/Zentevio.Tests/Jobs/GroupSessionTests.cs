@@ -33,7 +33,11 @@ public class GroupSessionTests
 
         var session = app.Get<ShellViewModel>().Session;
         app.Get<ShellViewModel>().Initialize(new Group { Id = "g1" });
-        await TestApp.Until(() => session.IsInitialLoadComplete && session.Activities.Count == 3 && session.Documents.Count == 1);
+        await TestApp.Until(() => session.IsInitialLoadComplete && session.Activities.Count == 3 && new[]
+        {
+            session.Teams.Count, session.Posts.Count, session.GalleryFolders.Count,
+            session.GalleryItems.Count, session.Products.Count, session.DocumentFolders.Count, session.Documents.Count,
+        }.All(n => n == 1));
         Assert.Equal("FC Test", session.Group!.Name);
         Assert.Equal(["t1", "p1", "f1", "i1", "on", "d1"], new[]
         {

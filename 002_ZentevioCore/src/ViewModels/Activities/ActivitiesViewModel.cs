@@ -72,6 +72,8 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
   public bool CanManageRide(RideOffer ride) =>
     CanManage || ride.CreatedBy == CurrentUserId;
 
+  private int _signupRefresh;
+
   private async Task RefreshMySignupsAsync()
   {
     // With no group, activity or signed-in user, the sets keep whatever they last held.
@@ -85,6 +87,7 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
 
     // Both lists are read once before any await, so a snapshot arriving mid-refresh does not
     // change which ids this pass checks.
+    var refresh = Interlocked.Increment(ref _signupRefresh);
     var dutyIds = Duties;
     var rides = Rides;
 
@@ -97,6 +100,13 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     var rideChecks = await Task.WhenAll(rides.Select(async r =>
       (Id: r.Id, Signed: await _firestore.GetDocumentAsync<RidePassenger>(
         $"groups/{group.Id}/activities/{activity.Id}/rides/{r.Id}/passengers/{uid}") is not null)));
+
+    // The duties and rides snapshots each start a pass; one that started earlier, on older lists,
+    // must not overwrite a later one when it finishes last.
+    if (refresh != Volatile.Read(ref _signupRefresh))
+    {
+      return;
+    }
 
     MySignedUpDutyIds = dutyChecks.Where(c => c.Signed).Select(c => c.Id).ToHashSet();
     MyRideIds = rideChecks.Where(c => c.Signed).Select(c => c.Id).ToHashSet();

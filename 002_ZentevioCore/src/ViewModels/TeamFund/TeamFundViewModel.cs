@@ -24,6 +24,8 @@ public partial class TeamFundViewModel(
     /// </summary>
     private readonly SynchronizationContext _uiContext = SynchronizationContext.Current ?? new();
     private readonly List<IDisposable> _listeners = [];
+    // Counts team switches, so an update posted for the previous team is dropped when it runs late.
+    private int _teamGeneration;
     public GroupSessionStore Session { get; } = session;
     public ObservableCollection<TeamFine> Fines { get; } = [];
     public ObservableCollection<TeamFundEntry> Entries { get; } = [];
@@ -60,7 +62,7 @@ public partial class TeamFundViewModel(
         // Old listeners are disposed and all shown data is cleared before the new team is
         // attached. Otherwise a late callback from the previous team could write its config or
         // fines into this team's view.
-        StopListeners(); Config = null; HasLoadedConfig = false; Fines.Clear(); Entries.Clear(); SelectedFine = null;
+        StopListeners(); _teamGeneration++; Config = null; HasLoadedConfig = false; Fines.Clear(); Entries.Clear(); SelectedFine = null;
         OnPropertyChanged(nameof(TeamMembers)); OnPropertyChanged(nameof(MayCreateFines)); OnPropertyChanged(nameof(MayManageMoney)); OnPropertyChanged(nameof(MayConfigure));
         // With no team or no group there is nothing to listen to, so the view stays in its cleared
         // state and HasLoadedConfig stays false.
@@ -101,6 +103,6 @@ public partial class TeamFundViewModel(
     /// <summary>
     /// Every change of SelectedTeam rebuilds the listeners, even when the change is to null.
     /// </summary>
-    private void Dispatch(Action action) => _uiContext.Post(_ => action(), null); private static void Replace<T>(ObservableCollection<T> target, IEnumerable<T> values) { target.Clear(); foreach (var value in values) target.Add(value); } partial void OnSelectedTeamChanged(Team? value) => StartTeamListeners();
+    private void Dispatch(Action action) { var generation = _teamGeneration; _uiContext.Post(_ => { if (generation == _teamGeneration) action(); }, null); } private static void Replace<T>(ObservableCollection<T> target, IEnumerable<T> values) { target.Clear(); foreach (var value in values) target.Add(value); } partial void OnSelectedTeamChanged(Team? value) => StartTeamListeners();
     private void StopListeners() { foreach (var listener in _listeners) listener.Dispose(); _listeners.Clear(); } public void Dispose() => StopListeners();
 }
