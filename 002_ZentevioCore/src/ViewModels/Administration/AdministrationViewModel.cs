@@ -63,7 +63,10 @@ public partial class AdministrationViewModel : ObservableObject, IDisposable
             error => ErrorMessage = error.Message);
     }
 
-    /// <summary>Writes the requester's member document (its id is their uid), then removes the request.</summary>
+    /// <summary>
+    /// Writes the requester's member document (its id is their uid), makes the group their active one so
+    /// their next start opens it, then removes the request.
+    /// </summary>
     [RelayCommand]
     private Task ApproveJoinRequestAsync(JoinRequest request)
     {
@@ -82,6 +85,7 @@ public partial class AdministrationViewModel : ObservableObject, IDisposable
         return MutateAsync(async () =>
         {
             await _firestore.SetDocumentAsync($"groups/{group.Id}/members/{request.UserId}", member);
+            await _firestore.UpdateAsync($"users/{request.UserId}", new Dictionary<string, object?> { ["activeGroupId"] = group.Id });
             await _firestore.DeleteDocumentAsync($"groups/{group.Id}/joinRequests/{request.Id}");
         });
     }
