@@ -16,7 +16,8 @@ namespace FirebaseBackend;
 /// <summary>
 /// Callable functions under {BaseUrl}/functions/{name}, Storage under {BaseUrl}/v0/b/{bucket}/o and the
 /// Identity Toolkit's sendOobCode under {BaseUrl}/v1. The functions act on the in-memory Firestore of the
-/// given project id, the one every FirestoreDb of that id in the process sees.
+/// given project id, the one every FirestoreDb of that id in the process sees; so does the trigger that counts
+/// duty sign-ups, which runs while the server does.
 /// </summary>
 public sealed class BackendServer : IAsyncDisposable
 {
@@ -35,6 +36,7 @@ public sealed class BackendServer : IAsyncDisposable
     private readonly WebApplication _app;
     private readonly FunctionTable _functions = new();
     private readonly FirestoreDb _db;
+    private readonly FirestoreChangeListener _dutySignupCounter;
     // Functions read, compute and write back (totals, counters); one call at a time keeps that consistent.
     private readonly SemaphoreSlim _oneCallAtATime = new(1, 1);
 
@@ -42,6 +44,7 @@ public sealed class BackendServer : IAsyncDisposable
     {
         _app = app;
         _db = FirestoreDb.Create(projectId);
+        _dutySignupCounter = ActivityFunctions.CountDutySignups(_db);
         foreach (var map in Areas)
         {
             map(_functions);
@@ -77,6 +80,7 @@ public sealed class BackendServer : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        await _dutySignupCounter.StopAsync();
         await _app.StopAsync();
         await _app.DisposeAsync();
         _oneCallAtATime.Dispose();

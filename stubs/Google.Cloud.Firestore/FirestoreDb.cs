@@ -30,6 +30,9 @@ public sealed class FirestoreDb
     /// <summary>A path with an odd number of segments, e.g. "groups/g1/members".</summary>
     public CollectionReference Collection(string path) => new(this, CheckPath(path, even: false));
 
+    /// <summary>Every collection, at any depth, whose path ends in the id, e.g. "signups".</summary>
+    public Query CollectionGroup(string collectionId) => new(this, $"**/{CheckPath(collectionId, even: false)}", []);
+
     internal static string CheckPath(string path, bool even)
     {
         ArgumentNullException.ThrowIfNull(path);

@@ -20,6 +20,11 @@ internal sealed class InMemoryStore
 
     public static string? ParentOf(string path) => path.LastIndexOf('/') is var slash and >= 0 ? path[..slash] : null;
 
+    /// <summary>Whether the document sits directly in the collection; "**/{id}" is the group of every collection of that id.</summary>
+    public static bool InCollection(string documentPath, string collectionPath) =>
+        ParentOf(documentPath) is { } parent && (parent == collectionPath || collectionPath.StartsWith("**/", StringComparison.Ordinal)
+            && (parent == collectionPath[3..] || parent.EndsWith(collectionPath[2..], StringComparison.Ordinal)));
+
     public StoredDocument? Get(string path)
     {
         lock (_gate)
@@ -28,12 +33,12 @@ internal sealed class InMemoryStore
         }
     }
 
-    /// <summary>The direct children of the collection, in document-id order.</summary>
+    /// <summary>The direct children of the collection (or collection group), in path order.</summary>
     public List<(string Path, StoredDocument Document)> List(string collectionPath)
     {
         lock (_gate)
         {
-            return _documents.Where(d => ParentOf(d.Key) == collectionPath)
+            return _documents.Where(d => InCollection(d.Key, collectionPath))
                 .OrderBy(d => d.Key, StringComparer.Ordinal)
                 .Select(d => (d.Key, d.Value))
                 .ToList();
@@ -105,7 +110,7 @@ internal sealed class Watch(string scope, FirestoreChangeListener listener, Func
 
     public FirestoreChangeListener Listener => listener;
 
-    public bool Covers(string documentPath) => documentPath == scope || InMemoryStore.ParentOf(documentPath) == scope;
+    public bool Covers(string documentPath) => documentPath == scope || InMemoryStore.InCollection(documentPath, scope);
 
     public void Refresh()
     {

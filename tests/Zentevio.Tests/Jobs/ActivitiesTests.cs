@@ -103,22 +103,31 @@ public class ActivitiesTests
     [Fact]
     public async Task The_creator_adds_a_duty_members_sign_up_and_leave_and_the_duty_is_deleted()
     {
-        using var app = new TestApp();
+        using var app = await TestApp.WithBackendAsync();
         var uid = await app.SignUpAsync();
-        var activities = await OpenA1(app, uid, new Member { Name = "Bo" }, new Activity { Title = "Stævne", CreatedBy = uid });
-        await activities.CreateDutyCommand.ExecuteAsync(new NewDutyInput(" Kiosk ", null, 0));
+        var stævne = new Activity { Title = "Stævne", CreatedBy = uid };
+        var activities = await OpenA1(app, uid, new Member { Name = "Bo" }, stævne);
+        await activities.CreateDutyCommand.ExecuteAsync(new NewDutyInput(" Kagebord ", null, 2));
         await TestApp.Until(() => activities.Duties.Count == 1);
         var duty = activities.Duties[0];
-        Assert.Equal(("Kiosk", 1), (duty.Title, duty.Capacity));
+        Assert.Equal(("Kagebord", 2), (duty.Title, duty.Capacity));
 
+        using var member = new TestApp(app);
+        var memberUid = await member.SignUpAsync("cai@example.dk");
+        var theirs = await OpenA1(member, memberUid, new Member { Name = "Cai" }, stævne);
+        await TestApp.Until(() => theirs.Duties.Count == 1);
         await activities.SignUpForDutyCommand.ExecuteAsync(duty);
-        // A second screen reads the sign-up back from the data.
+        await theirs.SignUpForDutyCommand.ExecuteAsync(theirs.Duties[0]);
+        // The server keeps the count; a second screen reads the sign-up back from the data.
+        await TestApp.Until(() => activities.Duties.Single().SignupCountDisplay == "2/2 tilmeldt");
         var other = app.Get<ActivitiesViewModel>();
         other.SelectedActivity = activities.SelectedActivity;
         await TestApp.Until(() => other.MySignedUpDutyIds.Contains(duty.Id));
-        await activities.CancelDutySignupCommand.ExecuteAsync(duty);
-        Assert.Empty(activities.MySignedUpDutyIds);
-        Assert.False((await app.Db.Document($"groups/g1/activities/a1/duties/{duty.Id}/signups/{uid}").GetSnapshotAsync()).Exists);
+
+        await theirs.CancelDutySignupCommand.ExecuteAsync(duty);
+        Assert.Empty(theirs.MySignedUpDutyIds);
+        Assert.False((await app.Db.Document($"groups/g1/activities/a1/duties/{duty.Id}/signups/{memberUid}").GetSnapshotAsync()).Exists);
+        await TestApp.Until(() => activities.Duties.Single().SignupCountDisplay == "1/2 tilmeldt");
 
         await activities.DeleteDutyCommand.ExecuteAsync(duty);
         await TestApp.Until(() => activities.Duties.Count == 0);
