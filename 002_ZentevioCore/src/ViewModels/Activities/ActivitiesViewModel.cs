@@ -73,6 +73,20 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     CanManage || ride.CreatedBy == CurrentUserId;
 
   private int _signupRefresh;
+  private readonly object _signupGate = new();
+
+  /// <summary>
+  /// A command's own change to the sets. It moves the generation, so a refresh that started before it
+  /// is dropped instead of putting back what it read.
+  /// </summary>
+  private void UpdateMySignups(Action update)
+  {
+    lock (_signupGate)
+    {
+      Interlocked.Increment(ref _signupRefresh);
+      update();
+    }
+  }
 
   private async Task RefreshMySignupsAsync()
   {
@@ -102,14 +116,17 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
         $"groups/{group.Id}/activities/{activity.Id}/rides/{r.Id}/passengers/{uid}") is not null)));
 
     // The duties and rides snapshots each start a pass; one that started earlier, on older lists,
-    // must not overwrite a later one when it finishes last.
-    if (refresh != Volatile.Read(ref _signupRefresh))
+    // must not overwrite a later pass or a command's own update when it finishes last.
+    lock (_signupGate)
     {
-      return;
-    }
+      if (refresh != Volatile.Read(ref _signupRefresh))
+      {
+        return;
+      }
 
-    MySignedUpDutyIds = dutyChecks.Where(c => c.Signed).Select(c => c.Id).ToHashSet();
-    MyRideIds = rideChecks.Where(c => c.Signed).Select(c => c.Id).ToHashSet();
+      MySignedUpDutyIds = dutyChecks.Where(c => c.Signed).Select(c => c.Id).ToHashSet();
+      MyRideIds = rideChecks.Where(c => c.Signed).Select(c => c.Id).ToHashSet();
+    }
   }
 
   public void RefreshVisible()
@@ -315,7 +332,7 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
         $"groups/{group.Id}/activities/{activity.Id}/duties/{duty.Id}/signups/{uid}", signup);
       // A new set is assigned instead of adding in place. The generated setter only raises
       // PropertyChanged when the reference changes, so the UI updates before the next snapshot.
-      MySignedUpDutyIds = new HashSet<string>(MySignedUpDutyIds) { duty.Id };
+      UpdateMySignups(() => MySignedUpDutyIds = new HashSet<string>(MySignedUpDutyIds) { duty.Id });
     });
   }
 
@@ -335,9 +352,12 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
         $"groups/{group.Id}/activities/{activity.Id}/duties/{duty.Id}/signups/{uid}");
       // Copy, remove, then reassign, so the property sees a new instance. Removing an id that is
       // not present leaves the set unchanged.
-      var updated = new HashSet<string>(MySignedUpDutyIds);
-      updated.Remove(duty.Id);
-      MySignedUpDutyIds = updated;
+      UpdateMySignups(() =>
+      {
+        var updated = new HashSet<string>(MySignedUpDutyIds);
+        updated.Remove(duty.Id);
+        MySignedUpDutyIds = updated;
+      });
     });
   }
 
@@ -409,7 +429,7 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
         $"groups/{group.Id}/activities/{activity.Id}/rides/{ride.Id}/passengers/{uid}", passenger);
       // SetDocumentAsync keyed by the uid overwrites, so joining the same ride twice still leaves
       // one passenger document.
-      MyRideIds = new HashSet<string>(MyRideIds) { ride.Id };
+      UpdateMySignups(() => MyRideIds = new HashSet<string>(MyRideIds) { ride.Id });
     });
   }
 
@@ -427,9 +447,12 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     {
       await _firestore.DeleteDocumentAsync(
         $"groups/{group.Id}/activities/{activity.Id}/rides/{ride.Id}/passengers/{uid}");
-      var updated = new HashSet<string>(MyRideIds);
-      updated.Remove(ride.Id);
-      MyRideIds = updated;
+      UpdateMySignups(() =>
+      {
+        var updated = new HashSet<string>(MyRideIds);
+        updated.Remove(ride.Id);
+        MyRideIds = updated;
+      });
     });
   }
 
