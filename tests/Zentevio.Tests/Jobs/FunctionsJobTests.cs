@@ -57,35 +57,38 @@ public class FunctionsJobTests
     public async Task The_team_fund_follows_setup_settings_fines_withdrawals_claims_confirmations_and_cancellations()
     {
         using var app = await TestApp.WithBackendAsync();
-        await OpenGroupAsync(app, "kasserer@example.dk", new Member { Name = "Karen", IsAdmin = true });
         using var player = new TestApp(app);
-        var playerUid = await OpenGroupAsync(player, "pia@example.dk",
-            new Member { Name = "Pia", TeamMemberships = [new TeamMembership { TeamId = "t1" }] });
-        var keeper = app.Get<TeamFundViewModel>();
-        keeper.RefreshTeams();
-        await TestApp.Until(() => keeper.HasLoadedConfig && keeper.TeamMembers.Count == 1);
+        await UiThread.RunAsync(async () =>
+        {
+            await OpenGroupAsync(app, "kasserer@example.dk", new Member { Name = "Karen", IsAdmin = true });
+            var playerUid = await OpenGroupAsync(player, "pia@example.dk",
+                new Member { Name = "Pia", TeamMemberships = [new TeamMembership { TeamId = "t1" }] });
+            var keeper = app.Get<TeamFundViewModel>();
+            keeper.RefreshTeams();
+            await TestApp.Until(() => keeper.HasLoadedConfig && keeper.TeamMembers.Count == 1);
 
-        await keeper.SetupAsync(false, 10_000, " ", "Karen");
-        await keeper.UpdateSettingsAsync(true, "4242", "Karen");
-        await keeper.CreateFineAsync(playerUid, "For sent", 2_500);
-        await keeper.CreateFineAsync(playerUid, "Glemt tøj", 1_000);
-        await keeper.RecordEntryAsync("withdrawal", "Bolde", 3_000);
+            await keeper.SetupAsync(false, 10_000, " ", "Karen");
+            await keeper.UpdateSettingsAsync(true, "4242", "Karen");
+            await keeper.CreateFineAsync(playerUid, "For sent", 2_500);
+            await keeper.CreateFineAsync(playerUid, "Glemt tøj", 1_000);
+            await keeper.RecordEntryAsync("withdrawal", "Bolde", 3_000);
 
-        var own = player.Get<TeamFundViewModel>();
-        own.RefreshTeams();
-        await TestApp.Until(() => own.Fines.Count == 2);
-        var late = own.Fines.Single(f => f.Reason == "For sent");
-        await own.ClaimPaidAsync(late.Id);
-        await TestApp.Until(() => keeper.Fines.Any(f => f is { Reason: "For sent", Status: "paymentClaimed" }));
-        await keeper.ConfirmPaidAsync(late.Id);
-        await keeper.CancelFineAsync(keeper.Fines.Single(f => f.Reason == "Glemt tøj").Id);
+            var own = player.Get<TeamFundViewModel>();
+            own.RefreshTeams();
+            await TestApp.Until(() => own.Fines.Count == 2);
+            var late = own.Fines.Single(f => f.Reason == "For sent");
+            await own.ClaimPaidAsync(late.Id);
+            await TestApp.Until(() => keeper.Fines.Any(f => f is { Reason: "For sent", Status: "paymentClaimed" }));
+            await keeper.ConfirmPaidAsync(late.Id);
+            await keeper.CancelFineAsync(keeper.Fines.Single(f => f.Reason == "Glemt tøj").Id);
 
-        await TestApp.Until(() => keeper.Fines.Count == 1 && keeper.Config?.OutstandingMinor == 0 && keeper.Entries.Count == 3);
-        Assert.Equal((true, 9_500, 2_500, "4242", "Karen"),
-            (keeper.Config!.Enabled, keeper.Config.BalanceMinor, keeper.Config.TotalPaidMinor, keeper.Config.MobilePayBoxId, keeper.Config.KeeperName));
-        Assert.Equal(("Pia", "paid"), (keeper.Fines[0].MemberName, keeper.Fines[0].Status));
-        Assert.Equal(9_500, keeper.Entries.Sum(e => e.AmountMinor));
-        Assert.Null(keeper.ErrorMessage);
+            await TestApp.Until(() => keeper.Fines.Count == 1 && keeper.Config?.OutstandingMinor == 0 && keeper.Entries.Count == 3);
+            Assert.Equal((true, 9_500, 2_500, "4242", "Karen"),
+                (keeper.Config!.Enabled, keeper.Config.BalanceMinor, keeper.Config.TotalPaidMinor, keeper.Config.MobilePayBoxId, keeper.Config.KeeperName));
+            Assert.Equal(("Pia", "paid"), (keeper.Fines[0].MemberName, keeper.Fines[0].Status));
+            Assert.Equal(9_500, keeper.Entries.Sum(e => e.AmountMinor));
+            Assert.Null(keeper.ErrorMessage);
+        });
     }
 
     [Fact]

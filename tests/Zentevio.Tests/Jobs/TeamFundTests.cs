@@ -29,20 +29,23 @@ public class TeamFundTests
         var session = await app.OpenGroupAsync(uid, new Member { Name = "Anna", TeamMemberships = On("t1") });
         await TestApp.Until(() => session.Teams.Count == 3 && session.Members.Count == 3);
 
-        using var fund = app.Get<TeamFundViewModel>();
-        fund.RefreshTeams();
-        Assert.Equal(["U10", "U12"], fund.AccessibleTeams.Select(t => t.Name));
-        Assert.Equal("t1", fund.SelectedTeam!.Id);
-        await TestApp.Until(() => fund.HasLoadedConfig);
-        Assert.Null(fund.Config);
+        await UiThread.RunAsync(async () =>
+        {
+            using var fund = app.Get<TeamFundViewModel>();
+            fund.RefreshTeams();
+            Assert.Equal(["U10", "U12"], fund.AccessibleTeams.Select(t => t.Name));
+            Assert.Equal("t1", fund.SelectedTeam!.Id);
+            await TestApp.Until(() => fund.HasLoadedConfig);
+            Assert.Null(fund.Config);
 
-        fund.SelectedTeam = fund.AccessibleTeams[1];
-        await TestApp.Until(() => fund.Config is not null && fund.Entries.Count == 1 && fund.Fines.Count == 1);
-        Assert.Equal(("1.234,50 kr.", "Ole"), (TeamFundFormatting.Money(fund.Config!.BalanceMinor), fund.Config.KeeperName));
-        Assert.Equal(("Indbetaling", "50,00 kr."), (fund.Entries[0].Note, fund.Entries[0].AmountDisplay));
-        fund.SelectedFine = fund.Fines.Single();
-        Assert.Equal(("f1", "25,00 kr.", "Ikke betalt"), (fund.SelectedFine.Id, fund.SelectedFine.AmountDisplay, fund.SelectedFine.StatusDisplay));
-        Assert.True(fund.MayClaimSelected);
-        Assert.False(fund.MayConfirmSelected);
+            fund.SelectedTeam = fund.AccessibleTeams[1];
+            await TestApp.Until(() => fund.Config is not null && fund.Entries.Count == 1 && fund.Fines.Count == 1);
+            Assert.Equal(("1.234,50 kr.", "Ole"), (TeamFundFormatting.Money(fund.Config!.BalanceMinor), fund.Config.KeeperName));
+            Assert.Equal(("Indbetaling", "50,00 kr."), (fund.Entries[0].Note, fund.Entries[0].AmountDisplay));
+            fund.SelectedFine = fund.Fines.Single();
+            Assert.Equal(("f1", "25,00 kr.", "Ikke betalt"), (fund.SelectedFine.Id, fund.SelectedFine.AmountDisplay, fund.SelectedFine.StatusDisplay));
+            Assert.True(fund.MayClaimSelected);
+            Assert.False(fund.MayConfirmSelected);
+        });
     }
 }
