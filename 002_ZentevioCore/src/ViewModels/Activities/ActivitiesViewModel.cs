@@ -129,17 +129,26 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     }
   }
 
+  private readonly object _visibleGate = new();
+
+  /// <summary>
+  /// Session changes arrive on several listener threads at once; one pass at a time, so a pass that read
+  /// older activities cannot assign its list after a newer one.
+  /// </summary>
   public void RefreshVisible()
   {
-    var member = Permissions.CurrentMember;
-    var userId = CurrentUserId;
-    // Without a member record for the current user, nothing is listed, even if Session holds
-    // activities.
-    var visible = member is null
-      ? Enumerable.Empty<Activity>()
-      : Session.Activities.Where(a => a.IsVisible(member, userId));
-    // Newest start date first.
-    VisibleActivities = visible.OrderByDescending(a => a.StartDate.ToDateTime()).ToList();
+    lock (_visibleGate)
+    {
+      var member = Permissions.CurrentMember;
+      var userId = CurrentUserId;
+      // Without a member record for the current user, nothing is listed, even if Session holds
+      // activities.
+      var visible = member is null
+        ? Enumerable.Empty<Activity>()
+        : Session.Activities.Where(a => a.IsVisible(member, userId));
+      // Newest start date first.
+      VisibleActivities = visible.OrderByDescending(a => a.StartDate.ToDateTime()).ToList();
+    }
     // CanManage is derived from Session.Members and has no backing field, so the view is told to
     // re-read it.
     OnPropertyChanged(nameof(CanManage));
