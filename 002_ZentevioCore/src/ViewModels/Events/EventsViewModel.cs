@@ -125,6 +125,8 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
     public IReadOnlyList<EventProgramItem> ResultItems =>
         ProgramItems.Where(i => i.HasResult).ToList();
 
+    private readonly object _visibleGate = new();
+
     /// <summary>
     /// Räknar om arrangemangslistan och meddelar att <see cref="CanManage"/>
     /// kan ha ändrats. Listan filtreras efter hubs-flagga, publicering och
@@ -133,16 +135,21 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
     /// </summary>
     public void RefreshVisible()
     {
-        // Visibility depends on the current member record. Without one (logged out, or not in
-        // Members), the list is empty.
-        var member = Permissions.CurrentMember;
-        var uid = CurrentUserId;
-        var visible = member is null
-            ? (IEnumerable<Activity>)System.Array.Empty<Activity>()
-            : Session.Activities.Where(a => a.EventHubEnabled == true && a.IsVisible(member, uid));
-        // Newest start date comes first. Assigning a new list on every refresh raises Events
-        // changed each time.
-        Events = visible.OrderByDescending(a => a.StartDate.ToDateTime()).ToList();
+        // Session changes arrive on several listener threads at once; one pass at a time, so a pass
+        // that read older activities cannot assign its list after a newer one.
+        lock (_visibleGate)
+        {
+            // Visibility depends on the current member record. Without one (logged out, or not in
+            // Members), the list is empty.
+            var member = Permissions.CurrentMember;
+            var uid = CurrentUserId;
+            var visible = member is null
+                ? (IEnumerable<Activity>)System.Array.Empty<Activity>()
+                : Session.Activities.Where(a => a.EventHubEnabled == true && a.IsVisible(member, uid));
+            // Newest start date comes first. Assigning a new list on every refresh raises Events
+            // changed each time.
+            Events = visible.OrderByDescending(a => a.StartDate.ToDateTime()).ToList();
+        }
 
         // CanManage is computed from Session.Members, which can change with any session update, so
         // the view is told to re-read it.
