@@ -102,18 +102,35 @@ public sealed class TestApp : IDisposable
         _backend?.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 
-    /// <summary>Waits for a condition that listeners fulfil on thread-pool threads.</summary>
+    /// <summary>
+    /// Waits for a condition that listeners fulfil on thread-pool threads. A condition that throws (a list not
+    /// filled yet) is not met yet.
+    /// </summary>
     public static async Task Until(Func<bool> condition, int timeoutMs = 5000)
     {
         var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-        while (!condition())
+        Exception? notYet = null;
+        while (!Holds())
         {
             if (DateTime.UtcNow > deadline)
             {
-                throw new TimeoutException("The condition was not met in time.");
+                throw new TimeoutException("The condition was not met in time.", notYet);
             }
 
             await Task.Delay(10);
+        }
+
+        bool Holds()
+        {
+            try
+            {
+                return condition();
+            }
+            catch (Exception error)
+            {
+                notYet = error;
+                return false;
+            }
         }
     }
 
