@@ -153,8 +153,8 @@ public sealed class CollectionReference : Query
 }
 
 /// <summary>
-/// Filters on a collection's direct children. A document lacking the filtered field never matches; results come
-/// in document-id order.
+/// Filters on a collection's direct children (or a collection group's). A document lacking the filtered field never
+/// matches; results come in path order, which is document-id order within one collection.
 /// </summary>
 public class Query
 {
