@@ -26,6 +26,7 @@ public sealed class PushNotificationCreateChannelResult
 
 public enum PushNotificationChannelStatus
 {
-    // The real value; the in-progress and failure states never occur here.
+    // The real values; the in-progress states never occur here.
     CompletedSuccess = 2,
+    CompletedFailure = 3,
 }

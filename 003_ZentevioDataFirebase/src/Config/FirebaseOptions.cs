@@ -36,6 +36,12 @@ public sealed class FirebaseOptions
 
     public string StripePublishableKey { get; init; } = string.Empty;
 
+    /// <summary>
+    /// The Azure app registration's application id that Windows push channels are created for; WNS
+    /// refuses a channel for an empty id.
+    /// </summary>
+    public Guid WnsRemoteId { get; init; }
+
     /// <summary>The region the callable functions are deployed to; Firebase's default.</summary>
     public string FunctionsRegion { get; init; } = "us-central1";
 

@@ -1,4 +1,5 @@
 using Zentevio.Core.Abstractions;
+using Zentevio.Data.Firebase.Config;
 using Google.Cloud.Firestore;
 using Microsoft.Windows.PushNotifications;
 
@@ -8,11 +9,13 @@ public sealed class WnsPushService : IPushService
 {
     private readonly IFirestoreService _firestoreService;
     private readonly IAuthService _authService;
+    private readonly FirebaseOptions _options;
 
-    public WnsPushService(IFirestoreService firestoreService, IAuthService authService)
+    public WnsPushService(IFirestoreService firestoreService, IAuthService authService, FirebaseOptions options)
     {
         _firestoreService = firestoreService;
         _authService = authService;
+        _options = options;
     }
 
     public event EventHandler<string?>? DeepLinkReceived;
@@ -22,7 +25,7 @@ public sealed class WnsPushService : IPushService
         var manager = PushNotificationManager.Default;
         manager.Register();
         // If channel creation fails, the method returns without error and nothing is stored.
-        var result = await manager.CreateChannelAsync(Guid.Empty);
+        var result = await manager.CreateChannelAsync(_options.WnsRemoteId);
         if (result.Status == PushNotificationChannelStatus.CompletedSuccess)
         {
             // Sign-in is checked only after a channel exists, so the platform registration happens

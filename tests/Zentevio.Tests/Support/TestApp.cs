@@ -78,6 +78,7 @@ public sealed class TestApp : IDisposable
             FunctionsBaseUrl = backend?.FunctionsBaseUrl ?? "http://127.0.0.1:0",
             StorageBaseUrl = backend?.StorageBaseUrl ?? "http://127.0.0.1:0",
             IdentityToolkitBaseUrl = backend?.IdentityToolkitBaseUrl ?? "http://127.0.0.1:0",
+            WnsRemoteId = Guid.NewGuid(),
         };
     }
 
