@@ -13,6 +13,7 @@ public sealed partial class GroupSessionStore : ListenerLifecycleStoreBase<Group
 {
     private readonly IFirestoreService _firestore;
     private IDisposable? _activitiesListener;
+    private readonly object _activitiesGate = new();
     private string? _currentUserId;
 
     public GroupSessionStore(IFirestoreService firestore)
@@ -72,12 +73,33 @@ public sealed partial class GroupSessionStore : ListenerLifecycleStoreBase<Group
         _currentUserId = currentUserId;
         StopAllListeners();
         ResetInitialLoadState();
+        // The previous group is forgotten before the new one's listeners report, so team scoping is
+        // never checked against the old group's setting or members.
+        Group = null;
+        Members = [];
+
+        // This unfiltered feed is attached before the group and members listeners, so the team-scoped
+        // feed that either of their snapshots sets up always replaces it.
+        _activitiesListener = _firestore.ListenCollection<Activity>(
+            $"groups/{groupId}/activities",
+            activities =>
+            {
+                Activities = activities;
+                MarkInitialLoadCompleted(InitialLoadKey.Activities);
+            },
+            error =>
+            {
+                ReportListenerError(error);
+                MarkInitialLoadCompleted(InitialLoadKey.Activities);
+            });
+        RegisterListener(_activitiesListener);
 
         RegisterListener(_firestore.ListenDocument<Group>(
             $"groups/{groupId}",
             group =>
             {
                 Group = group;
+                ApplyTeamScoping();
                 MarkInitialLoadCompleted(InitialLoadKey.Group);
             },
             error =>
@@ -93,47 +115,7 @@ public sealed partial class GroupSessionStore : ListenerLifecycleStoreBase<Group
             members =>
             {
                 Members = members;
-                // Team scoping is checked against whichever group snapshot has arrived so far; if
-                // the members snapshot comes first, Group is still null and the unfiltered
-                // activities feed stays in place.
-                if (Group is { TeamScopedVisibilityEnabled: true } &&
-                    _currentUserId is { } uid)
-                {
-                    // The current user is matched on either UserId or Uid.
-                    var self = members.FirstOrDefault(m => m.UserId == uid || m.Uid == uid);
-                    // Team ids are merged from the memberships plus the root TeamId, de-duplicated
-                    // and capped at 9. For example, memberships A and B plus root A give [A, B].
-                    var ids = (self?.TeamMemberships ?? []).Select(g => g.TeamId)
-                        .Concat(self?.TeamId is { } root
-                            ? new[] { root }
-                            : Enumerable.Empty<string>())
-                        .Distinct()
-                        .Take(9)
-                        .Cast<object?>()
-                        .ToList();
-
-                    // A member with no teams keeps the unfiltered activities listener.
-                    if (ids.Count > 0)
-                    {
-                        // Detaches the previous activities listener before replacing it, so each
-                        // members snapshot leaves only one activities feed writing to Activities.
-                        _activitiesListener?.Dispose();
-                        _activitiesListener = _firestore.ListenCollectionWhereIn<Activity>(
-                            $"groups/{groupId}/activities",
-                            "teamId",
-                            [null, .. ids],
-                            activities =>
-                            {
-                                Activities = activities;
-                                MarkInitialLoadCompleted(InitialLoadKey.Activities);
-                            },
-                            ReportListenerError);
-                        // Also kept in the shared list so that StopAllListeners detaches it; the
-                        // disposed listener that was replaced remains in that list.
-                        RegisterListener(_activitiesListener);
-                    }
-                }
-
+                ApplyTeamScoping();
                 MarkInitialLoadCompleted(InitialLoadKey.Members);
             },
             error =>
@@ -154,22 +136,6 @@ public sealed partial class GroupSessionStore : ListenerLifecycleStoreBase<Group
                 ReportListenerError(error);
                 MarkInitialLoadCompleted(InitialLoadKey.Teams);
             }));
-
-        // This unfiltered feed is attached after the members listener and is the one a team-scoped
-        // members snapshot replaces.
-        _activitiesListener = _firestore.ListenCollection<Activity>(
-            $"groups/{groupId}/activities",
-            activities =>
-            {
-                Activities = activities;
-                MarkInitialLoadCompleted(InitialLoadKey.Activities);
-            },
-            error =>
-            {
-                ReportListenerError(error);
-                MarkInitialLoadCompleted(InitialLoadKey.Activities);
-            });
-        RegisterListener(_activitiesListener);
 
         RegisterListener(_firestore.ListenCollection<Post>(
             $"groups/{groupId}/posts",
@@ -251,6 +217,54 @@ public sealed partial class GroupSessionStore : ListenerLifecycleStoreBase<Group
                 ReportListenerError(error);
                 MarkInitialLoadCompleted(InitialLoadKey.Documents);
             }));
+
+        // Team scoping is checked against the latest group and member list whenever either of them
+        // arrives, one check at a time, as their listeners report on different threads. Until both
+        // are in, the unfiltered activities feed stays in place.
+        void ApplyTeamScoping()
+        {
+            lock (_activitiesGate)
+            {
+                if (Group is { TeamScopedVisibilityEnabled: true } &&
+                    _currentUserId is { } uid)
+                {
+                    // The current user is matched on either UserId or Uid.
+                    var self = Members.FirstOrDefault(m => m.UserId == uid || m.Uid == uid);
+                    // Team ids are merged from the memberships plus the root TeamId, de-duplicated
+                    // and capped at 9. For example, memberships A and B plus root A give [A, B].
+                    var ids = (self?.TeamMemberships ?? []).Select(g => g.TeamId)
+                        .Concat(self?.TeamId is { } root
+                            ? new[] { root }
+                            : Enumerable.Empty<string>())
+                        .Distinct()
+                        .Take(9)
+                        .Cast<object?>()
+                        .ToList();
+
+                    // A member with no teams keeps the unfiltered activities listener.
+                    if (ids.Count > 0)
+                    {
+                        // Detaches the previous activities listener before replacing it, so each
+                        // group or members snapshot leaves only one activities feed writing to
+                        // Activities.
+                        _activitiesListener?.Dispose();
+                        _activitiesListener = _firestore.ListenCollectionWhereIn<Activity>(
+                            $"groups/{groupId}/activities",
+                            "teamId",
+                            [null, .. ids],
+                            activities =>
+                            {
+                                Activities = activities;
+                                MarkInitialLoadCompleted(InitialLoadKey.Activities);
+                            },
+                            ReportListenerError);
+                        // Also kept in the shared list so that StopAllListeners detaches it; the
+                        // disposed listener that was replaced remains in that list.
+                        RegisterListener(_activitiesListener);
+                    }
+                }
+            }
+        }
     }
 
     public enum InitialLoadKey

@@ -58,7 +58,11 @@ public abstract partial class ListenerLifecycleStoreBase<TKey> : ObservableObjec
     /// </summary>
     protected void RegisterListener(IDisposable listener)
     {
-        _listeners.Add(listener);
+        // A listener callback may register one while Start registers the rest on another thread.
+        lock (_listeners)
+        {
+            _listeners.Add(listener);
+        }
     }
 
     /// <summary>
@@ -123,12 +127,15 @@ public abstract partial class ListenerLifecycleStoreBase<TKey> : ObservableObjec
     {
         // Each listener is disposed before the list is emptied, so none is detached twice by a
         // later stop or Dispose.
-        foreach (var listener in _listeners)
+        lock (_listeners)
         {
-            listener.Dispose();
-        }
+            foreach (var listener in _listeners)
+            {
+                listener.Dispose();
+            }
 
-        _listeners.Clear();
+            _listeners.Clear();
+        }
     }
 
     public void Dispose()

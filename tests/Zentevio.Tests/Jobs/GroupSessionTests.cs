@@ -51,6 +51,30 @@ public class GroupSessionTests
     }
 
     [Fact]
+    public async Task Team_scoping_follows_the_group_when_it_is_turned_on_and_when_another_group_is_opened()
+    {
+        using var app = new TestApp();
+        var uid = await app.SignUpAsync();
+        await app.Seed("activities/a0", new Activity { Title = "For alle" });
+        await app.Seed("activities/a1", new Activity { Title = "U12-træning", TeamId = "t1" });
+        await app.Seed("activities/a2", new Activity { Title = "U14-træning", TeamId = "t2" });
+        var session = await app.OpenGroupAsync(uid, new Member { Name = "Anna", TeamId = "t1" });
+        string Ids() => string.Join(",", session.Activities.Select(a => a.Id).Order());
+        await TestApp.Until(() => Ids() == "a0,a1,a2");
+
+        // Turning scoping on narrows the feed, with no change to the member list.
+        await app.Db.Document("groups/g1").UpdateAsync("teamScopedVisibilityEnabled", true);
+        await TestApp.Until(() => Ids() == "a0,a1");
+
+        // Another group without scoping shows all its activities, whichever of its snapshots comes first.
+        await app.Db.Document("groups/g2").SetAsync(new Group { Name = "IF Andet" });
+        await app.Db.Document($"groups/g2/members/{uid}").SetAsync(new Member { Name = "Anna", UserId = uid, TeamId = "t1" });
+        await app.Db.Document("groups/g2/activities/b1").SetAsync(new Activity { Title = "U14-træning", TeamId = "t2" });
+        app.Get<ShellViewModel>().Initialize(new Group { Id = "g2" });
+        await TestApp.Until(() => session.Group?.Name == "IF Andet" && session.Members.Count == 1 && Ids() == "b1");
+    }
+
+    [Fact]
     public async Task A_missing_group_still_reports_readiness()
     {
         using var app = new TestApp();
