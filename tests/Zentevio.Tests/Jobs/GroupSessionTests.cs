@@ -1,8 +1,14 @@
+using System.Collections.Concurrent;
+using System.ComponentModel;
 using Zentevio.Core.Abstractions;
 using Zentevio.Core.Models;
 using Zentevio.Core.Navigation;
+using Zentevio.Core.ViewModels.Activities;
+using Zentevio.Core.ViewModels.Events;
+using Zentevio.Core.ViewModels.Finance;
 using Zentevio.Core.ViewModels.Profile;
 using Zentevio.Core.ViewModels.Shell;
+using Zentevio.Core.ViewModels.Shop;
 using Zentevio.Tests.Support;
 
 namespace Zentevio.Tests.Jobs;
@@ -72,6 +78,30 @@ public class GroupSessionTests
         await app.Db.Document("groups/g2/activities/b1").SetAsync(new Activity { Title = "U14-træning", TeamId = "t2" });
         app.Get<ShellViewModel>().Initialize(new Group { Id = "g2" });
         await TestApp.Until(() => session.Group?.Name == "IF Andet" && session.Members.Count == 1 && Ids() == "b1");
+    }
+
+    [Fact]
+    public async Task Closed_screens_no_longer_follow_the_session()
+    {
+        using var app = new TestApp();
+        var uid = await app.SignUpAsync();
+        await app.OpenGroupAsync(uid, new Member { Name = "Anna", Title = "treasurer" });
+        var raised = new ConcurrentQueue<string?>();
+        INotifyPropertyChanged[] screens =
+            [app.Get<ActivitiesViewModel>(), app.Get<EventsViewModel>(), app.Get<FinanceViewModel>(), app.Get<ShopViewModel>()];
+        foreach (var screen in screens)
+        {
+            screen.PropertyChanged += (_, e) => raised.Enqueue($"{screen.GetType().Name}.{e.PropertyName}");
+            ((IDisposable)screen).Dispose();
+        }
+
+        await app.Db.Document("groups/g2").SetAsync(new Group { Name = "IF Andet" });
+        await app.Db.Document($"groups/g2/members/{uid}").SetAsync(new Member { Name = "Anna", UserId = uid, Title = "treasurer" });
+        var session = app.Get<ShellViewModel>().Session;
+        app.Get<ShellViewModel>().Initialize(new Group { Id = "g2" });
+        await TestApp.Until(() => session.Group?.Name == "IF Andet" && session.Members.Count == 1);
+        await Task.Delay(300);
+        Assert.Empty(raised);
     }
 
     [Fact]

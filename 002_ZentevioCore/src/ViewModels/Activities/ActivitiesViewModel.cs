@@ -51,9 +51,11 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     Session = session;
     // Any Session change re-filters the list, because the members, the group and the activities
     // can all change what is visible and what Permissions returns.
-    Session.PropertyChanged += (_, _) => RefreshVisible();
+    Session.PropertyChanged += Session_PropertyChanged;
     RefreshVisible();
   }
+
+  private void Session_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) => RefreshVisible();
 
   /// <summary>
   /// Null while signed out. Every command that needs a uid returns early in that case.
@@ -491,6 +493,7 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
 
   public void Dispose()
   {
+    Session.PropertyChanged -= Session_PropertyChanged;
     _attendeesListener?.Dispose();
     _dutiesListener?.Dispose();
     _ridesListener?.Dispose();

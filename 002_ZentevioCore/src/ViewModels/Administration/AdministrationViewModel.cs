@@ -115,5 +115,9 @@ public partial class AdministrationViewModel : ObservableObject, IDisposable
         }
     }
 
-    public void Dispose() => _joinRequestsListener?.Dispose();
+    public void Dispose()
+    {
+        _session.PropertyChanged -= Session_PropertyChanged;
+        _joinRequestsListener?.Dispose();
+    }
 }

@@ -200,6 +200,7 @@ public partial class ConversationsViewModel : ObservableObject, IDisposable
 
     public void Dispose()
     {
+        Session.PropertyChanged -= Session_PropertyChanged;
         _conversationsListener?.Dispose();
         _messagesListener?.Dispose();
     }

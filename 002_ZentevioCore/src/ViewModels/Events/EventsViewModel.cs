@@ -88,7 +88,7 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
         Session = session;
 
         // Arrangemangslistan räknas om vid varje ändring i sessionen.
-        Session.PropertyChanged += (_, _) => RefreshVisible();
+        Session.PropertyChanged += Session_PropertyChanged;
         // The session may already hold data when the view model is created, so the list is filled
         // once up front.
         RefreshVisible();
@@ -126,6 +126,8 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
         ProgramItems.Where(i => i.HasResult).ToList();
 
     private readonly object _visibleGate = new();
+
+    private void Session_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) => RefreshVisible();
 
     /// <summary>
     /// Räknar om arrangemangslistan och meddelar att <see cref="CanManage"/>
@@ -301,7 +303,8 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
     public void Dispose()
     {
         // The listeners are only stopped here and are not set to null. Selection changes after
-        // Dispose would start new ones.
+        // Dispose would start new ones. The session is no longer followed.
+        Session.PropertyChanged -= Session_PropertyChanged;
         _attendeesListener?.Dispose();
         _programItemsListener?.Dispose();
         _myFeeListener?.Dispose();

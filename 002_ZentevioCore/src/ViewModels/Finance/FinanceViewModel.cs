@@ -305,6 +305,7 @@ public partial class FinanceViewModel : ObservableObject, System.IDisposable
 
     public void Dispose()
     {
+        Session.PropertyChanged -= Session_PropertyChanged;
         _allFeesListener?.Dispose();
         _myFeesListener?.Dispose();
         // also stops any pending payment confirmation and its timer, not only the two fee

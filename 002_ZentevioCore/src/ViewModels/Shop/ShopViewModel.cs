@@ -71,9 +71,12 @@ public partial class ShopViewModel : ObservableObject, IDisposable
         // Any session property change re-evaluates the manager listener, so a member who loses
         // finance rights, or a group that is left, stops the full-catalogue listener and clears
         // its cached list.
-        Session.PropertyChanged += (_, _) => RefreshAllProductsListener();
+        Session.PropertyChanged += Session_PropertyChanged;
         RefreshAllProductsListener();
     }
+
+    private void Session_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) =>
+        RefreshAllProductsListener();
 
     /// <summary>
     /// Keeps the full catalogue (incl. retired products) synced while the current
@@ -330,11 +333,11 @@ public partial class ShopViewModel : ObservableObject, IDisposable
     }
 
     /// <summary>
-    /// Only the listeners and timer are released; the handler attached to Session.PropertyChanged
-    /// stays subscribed.
+    /// Releases the listeners and timer, and stops following the session.
     /// </summary>
     public void Dispose()
     {
+        Session.PropertyChanged -= Session_PropertyChanged;
         StopWaitingForConfirmation();
         _allProductsListener?.Dispose();
     }
