@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Zentevio.Core.Models;
 using Zentevio.Core.ViewModels.Events;
 using Zentevio.Tests.Support;
@@ -27,8 +28,13 @@ public class EventsTests
 
         events.SelectedEvent = events.Events[1];
         Assert.Equal(EventHubStatus.Past, events.SelectedStatus);
+        var raised = new ConcurrentQueue<string?>();
+        events.PropertyChanged += (_, e) => raised.Enqueue(e.PropertyName);
         events.SelectedEvent = events.Events[0];
         Assert.Equal(EventHubStatus.Upcoming, events.SelectedStatus);
+        // The view is told to re-read the badge, the counts and the results of the new event.
+        Assert.All([nameof(events.SelectedStatus), nameof(events.ConfirmedCount), nameof(events.WaitlistCount), nameof(events.ResultItems)],
+            name => Assert.Contains(name, raised));
         await TestApp.Until(() => events.Attendees.Count == 4);
         // Only the approved "going" answer off the waitlist counts as coming.
         Assert.Equal((1, 1), (events.ConfirmedCount, events.WaitlistCount));

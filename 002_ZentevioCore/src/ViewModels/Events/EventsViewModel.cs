@@ -334,6 +334,12 @@ public partial class EventsViewModel : ObservableObject, System.IDisposable
         MyFee = null;
         Duties = System.Array.Empty<ActivityDuty>();
         Rides = System.Array.Empty<RideOffer>();
+        // The status and the counts and results derived from the cleared lists belong to the new
+        // selection, so the view re-reads them too.
+        OnPropertyChanged(nameof(SelectedStatus));
+        OnPropertyChanged(nameof(ConfirmedCount));
+        OnPropertyChanged(nameof(WaitlistCount));
+        OnPropertyChanged(nameof(ResultItems));
 
         // Without a group or an event id there is no path to listen to, so the lists stay empty
         // and no listener is kept.
