@@ -131,6 +131,8 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     }
   }
 
+  private void ShowRefreshError(Task refresh) => ErrorMessage = refresh.Exception!.GetBaseException().Message;
+
   private readonly object _visibleGate = new();
 
   /// <summary>
@@ -512,8 +514,12 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
     _ridesListener?.Dispose();
     _ridesListener = null;
     Rides = [];
-    MySignedUpDutyIds = new HashSet<string>();
-    MyRideIds = new HashSet<string>();
+    // Through UpdateMySignups, so a check still running for the previous activity is dropped.
+    UpdateMySignups(() =>
+    {
+      MySignedUpDutyIds = new HashSet<string>();
+      MyRideIds = new HashSet<string>();
+    });
     // An empty Id would produce a malformed document path, so no listeners start. The lists stay
     // empty.
     if (value is null || Session.Group is not { } group || string.IsNullOrEmpty(value.Id))
@@ -559,9 +565,9 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
       {
         // Sorted by title, ignoring case, so "cleanup" and "Cleanup" sort together.
         Duties = duties.OrderBy(d => d.Title, StringComparer.OrdinalIgnoreCase).ToList();
-        // Fire-and-forget: the snapshot callback does not wait for the signup reads. Duties is
-        // assigned first so the refresh reads the new slot list.
-        _ = RefreshMySignupsAsync();
+        // The snapshot callback does not wait for the signup reads; a failed read is shown in
+        // ErrorMessage. Duties is assigned first so the refresh reads the new slot list.
+        RefreshMySignupsAsync().ContinueWith(ShowRefreshError, TaskContinuationOptions.OnlyOnFaulted);
       },
       error => ErrorMessage = error.Message);
 
@@ -573,7 +579,7 @@ public partial class ActivitiesViewModel : ObservableObject, IDisposable
         Rides = rides.OrderBy(r => r.CreatedByName, StringComparer.OrdinalIgnoreCase).ToList();
         // Same refresh as for duties. Either snapshot rebuilds both MySignedUpDutyIds and
         // MyRideIds from the latest Duties and Rides.
-        _ = RefreshMySignupsAsync();
+        RefreshMySignupsAsync().ContinueWith(ShowRefreshError, TaskContinuationOptions.OnlyOnFaulted);
       },
       error => ErrorMessage = error.Message);
   }
