@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Google.Cloud.Firestore;
+using Grpc.Core;
 using Zentevio.Core.Abstractions;
 using Zentevio.Core.Functions;
 using Zentevio.Core.Models;
@@ -149,7 +150,7 @@ public partial class FinanceViewModel : ObservableObject, System.IDisposable
                             $"groups/{group.Id}/activities/{activityId}/attendees/{fee.MemberId}",
                             new Dictionary<string, object> { ["isApproved"] = true });
                     }
-                    catch { /* no attendee doc, member wasn't registered; nothing to approve */ }
+                    catch (RpcException ex) when (ex.StatusCode == StatusCode.NotFound) { /* no attendee doc, member wasn't registered; nothing to approve */ }
                 }
             }
         });
