@@ -237,12 +237,13 @@ public static class ActivityAudienceDisplay
         var audiences = new List<ActivityAudience> { ActivityAudience.everyone, ActivityAudience.adminsOnly };
         foreach (var title in MemberTitleAssignable.For(category))
         {
-            // Only the treasurer and leader titles map to their own audience. Any other title adds
-            // another everyone entry, so everyone can appear more than once. Coach and team leader
-            // are never offered here.
+            // Each title maps to its own audience. Any other title adds another everyone entry, so
+            // everyone can appear more than once.
             audiences.Add(title switch
             {
                 "treasurer" => ActivityAudience.treasurer,
+                "coach" => ActivityAudience.coach,
+                "teamLeader" => ActivityAudience.teamLeader,
                 "leader" => ActivityAudience.leader,
                 _ => ActivityAudience.everyone,
             });
