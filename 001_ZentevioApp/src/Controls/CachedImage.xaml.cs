@@ -75,7 +75,7 @@ public sealed partial class CachedImage : UserControl
         if (cached is not null)
         {
             // The load is fire-and-forget. The placeholder stays until decoding completes.
-            _ = SetImageFromBytesAsync(cached);
+            _ = SetImageFromBytesAsync(cached, uri);
             return;
         }
 
@@ -98,10 +98,10 @@ public sealed partial class CachedImage : UserControl
 
         // Bytes are cached before decoding, so a later hit reuses them without a network call.
         cache.Store(key, bytes);
-        await SetImageFromBytesAsync(bytes);
+        await SetImageFromBytesAsync(bytes, uri);
     }
 
-    private async Task SetImageFromBytesAsync(byte[] data)
+    private async Task SetImageFromBytesAsync(byte[] data, Uri uri)
     {
         using var stream = new InMemoryRandomAccessStream();
         await stream.WriteAsync(data.AsBuffer());
@@ -110,6 +110,13 @@ public sealed partial class CachedImage : UserControl
         stream.Seek(0);
         var bitmap = new BitmapImage();
         await bitmap.SetSourceAsync(stream);
+        // A load that finishes after SourceUri moved on (a recycled list item) leaves the newer
+        // picture in place.
+        if (!Equals(SourceUri, uri))
+        {
+            return;
+        }
+
         ImageElement.Source = bitmap;
         PlaceholderBorder.Visibility = Visibility.Collapsed;
     }
