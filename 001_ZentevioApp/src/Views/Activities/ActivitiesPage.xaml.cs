@@ -16,6 +16,9 @@ public sealed partial class ActivitiesPage : Page
     /// </summary>
     bool _isUpdatingInspector;
 
+    /// <summary>True while RefreshList replaces the list, so clearing its selection doesn't close the open activity.</summary>
+    bool _isRefreshingList;
+
     public ActivitiesViewModel ViewModel { get; }
 
     public ActivitiesPage()
@@ -70,8 +73,13 @@ public sealed partial class ActivitiesPage : Page
 
     void RefreshList()
     {
-        // Reassigned even when it is the same collection, so a replaced list is picked up.
-        ActivitiesListView.ItemsSource = ViewModel.VisibleActivities;
+        // Reassigned even when it is the same collection, so a replaced list is picked up. That
+        // clears the selection, so the open activity is selected again.
+        var activities = ViewModel.VisibleActivities;
+        _isRefreshingList = true;
+        ActivitiesListView.ItemsSource = activities;
+        ActivitiesListView.SelectedItem = activities.FirstOrDefault(a => a.Id == ViewModel.SelectedActivity?.Id);
+        _isRefreshingList = false;
 
         CreateActivityButton.Visibility = Visibility.Visible;
     }
@@ -160,6 +168,7 @@ public sealed partial class ActivitiesPage : Page
 
     void ActivitiesListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+        if (_isRefreshingList) return;
         // A cleared selection sets null, which switches the inspector back to the empty text.
         ViewModel.SelectedActivity = ActivitiesListView.SelectedItem as Activity;
     }

@@ -14,6 +14,9 @@ public sealed partial class MessagesPage : Page
 {
     public ConversationsViewModel ViewModel { get; }
 
+    /// <summary>Set while the list is rebuilt, so clearing its selection doesn't close the open conversation.</summary>
+    private bool _isRefreshingConversations;
+
     public MessagesPage()
     {
         ViewModel = App.Current.Host.Services.GetRequiredService<ConversationsViewModel>();
@@ -70,7 +73,12 @@ public sealed partial class MessagesPage : Page
     {
         var rows = ViewModel.Conversations
             .Select(c => new ConversationRow(c, ViewModel.DisplayName(c))).ToList();
+        // New rows replace the source, which clears the selection; the open conversation's row is
+        // selected again.
+        _isRefreshingConversations = true;
         ConversationsListView.ItemsSource = rows;
+        ConversationsListView.SelectedItem = rows.FirstOrDefault(r => r.Conversation.Id == ViewModel.SelectedConversation?.Id);
+        _isRefreshingConversations = false;
     }
 
     private void RefreshThread()
@@ -93,6 +101,7 @@ public sealed partial class MessagesPage : Page
 
     private void ConversationsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+        if (_isRefreshingConversations) return;
         // With no row selected, the cast gives null and the view model's selection is cleared.
         ViewModel.SelectedConversation = (ConversationsListView.SelectedItem as ConversationRow)?.Conversation;
     }

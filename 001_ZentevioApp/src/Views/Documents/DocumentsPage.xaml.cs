@@ -14,6 +14,9 @@ public sealed partial class DocumentsPage : Page
 {
     public DocumentsViewModel ViewModel { get; }
 
+    /// <summary>Set while the folder list is rebuilt, so clearing its selection doesn't close the open folder.</summary>
+    private bool _isRefreshingFolders;
+
     public DocumentsPage()
     {
         ViewModel = App.Current.Host.Services.GetRequiredService<DocumentsViewModel>();
@@ -55,7 +58,12 @@ public sealed partial class DocumentsPage : Page
 
     private void RefreshFolders()
     {
-        FoldersListView.ItemsSource = ViewModel.SortedFolders;
+        // A new source clears the selection; the open folder is selected again.
+        var folders = ViewModel.SortedFolders;
+        _isRefreshingFolders = true;
+        FoldersListView.ItemsSource = folders;
+        FoldersListView.SelectedItem = folders.FirstOrDefault(f => f.Id == ViewModel.SelectedFolder?.Id);
+        _isRefreshingFolders = false;
         CreateFolderButton.Visibility = ViewModel.CanManage ? Visibility.Visible : Visibility.Collapsed;
         RefreshDocuments();
     }
@@ -71,6 +79,7 @@ public sealed partial class DocumentsPage : Page
 
     private void FoldersListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+        if (_isRefreshingFolders) return;
         // A cleared selection gives null, which shows the "Ikke i en mappe" title.
         ViewModel.SelectedFolder = FoldersListView.SelectedItem as Core.Models.DocumentFolder;
     }

@@ -27,6 +27,9 @@ public sealed partial class EventsPage : Page
     private enum Section { Overview, Program, Media, Journal, Practical, Results }
     private Section _selectedSection = Section.Overview;
 
+    /// <summary>Set while the event list is rebuilt, so clearing its selection doesn't close the open event.</summary>
+    private bool _isRefreshingList;
+
     public EventsViewModel ViewModel { get; }
     // Local consumers — MediaSection and JournalSection
     // read/write through these instead of carrying their own copies.
@@ -103,12 +106,18 @@ public sealed partial class EventsPage : Page
 
     private void RefreshList()
     {
-        EventsListView.ItemsSource = ViewModel.Events;
+        // A new source clears the selection; the open event is selected again.
+        var events = ViewModel.Events;
+        _isRefreshingList = true;
+        EventsListView.ItemsSource = events;
+        EventsListView.SelectedItem = events.FirstOrDefault(a => a.Id == ViewModel.SelectedEvent?.Id);
+        _isRefreshingList = false;
         EmptyListText.Visibility = ViewModel.Events.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
     }
 
     private void EventsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+        if (_isRefreshingList) return;
         // A cleared selection yields null, which switches the detail pane back to its placeholder.
         ViewModel.SelectedEvent = EventsListView.SelectedItem as Activity;
     }

@@ -20,6 +20,9 @@ public sealed partial class GalleryPage : Page
 {
 	public GalleryViewModel ViewModel { get; }
 
+	/// <summary>Set while the folder list is rebuilt, so clearing its selection doesn't close the open folder.</summary>
+	private bool _isRefreshingFolders;
+
 	public GalleryPage()
 	{
 		ViewModel = App.Current.Host.Services.GetRequiredService<GalleryViewModel>();
@@ -65,7 +68,12 @@ public sealed partial class GalleryPage : Page
 
 	private void RefreshFolders()
 	{
-		FoldersListView.ItemsSource = ViewModel.SortedFolders;
+		// A new source clears the selection; the open folder is selected again.
+		var folders = ViewModel.SortedFolders;
+		_isRefreshingFolders = true;
+		FoldersListView.ItemsSource = folders;
+		FoldersListView.SelectedItem = folders.FirstOrDefault(f => f.Id == ViewModel.SelectedFolder?.Id);
+		_isRefreshingFolders = false;
 	}
 
 	private void RefreshItems()
@@ -80,6 +88,7 @@ public sealed partial class GalleryPage : Page
 
 	private void FoldersListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
 	{
+		if (_isRefreshingFolders) return;
 		// When the selection is cleared, the cast yields null and RefreshItems shows the
 		// empty-folder text.
 		ViewModel.SelectedFolder = FoldersListView.SelectedItem as GalleryFolder;

@@ -14,6 +14,9 @@ public sealed partial class TeamsPage : Page
 {
     public Zentevio.Core.ViewModels.Teams.TeamsViewModel ViewModel { get; }
 
+    /// <summary>Set while the team list is rebuilt, so clearing its selection doesn't close the open team.</summary>
+    private bool _isRefreshingList;
+
     public TeamsPage()
     {
         ViewModel = App.Current.Host.Services.GetRequiredService<Zentevio.Core.ViewModels.Teams.TeamsViewModel>();
@@ -53,7 +56,12 @@ public sealed partial class TeamsPage : Page
 
     private void RefreshList()
     {
-        TeamsListView.ItemsSource = ViewModel.SortedTeams;
+        // A new source clears the selection; the open team is selected again.
+        var teams = ViewModel.SortedTeams;
+        _isRefreshingList = true;
+        TeamsListView.ItemsSource = teams;
+        TeamsListView.SelectedItem = teams.FirstOrDefault(t => t.Id == ViewModel.SelectedTeam?.Id);
+        _isRefreshingList = false;
         CreateTeamButton.Visibility = ViewModel.IsAdmin ? Visibility.Visible : Visibility.Collapsed;
     }
 
@@ -82,7 +90,10 @@ public sealed partial class TeamsPage : Page
     }
 
     private void TeamsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        => ViewModel.SelectedTeam = TeamsListView.SelectedItem as Team;
+    {
+        if (_isRefreshingList) return;
+        ViewModel.SelectedTeam = TeamsListView.SelectedItem as Team;
+    }
 
     private void InspectorSaveButton_Click(object sender, RoutedEventArgs e)
         => ViewModel.RenameTeamCommand.Execute(InspectorNameBox.Text);
