@@ -220,8 +220,10 @@ public sealed partial class ActivitiesPage : Page
 
         var startDate = new CalendarDatePicker { Date = DateTimeOffset.Now, PlaceholderText = Localize.Get("AutoCs_Views_Activities_ActivitiesPage_xaml_cs_1pnlnsr", "Startdato") };
         var startTime = new TimePicker { Time = DateTime.Now.TimeOfDay };
-        var endDate = new CalendarDatePicker { Date = DateTimeOffset.Now, PlaceholderText = Localize.Get("AutoCs_Views_Activities_ActivitiesPage_xaml_cs_1n1j21x", "Slutdato") };
-        var endTime = new TimePicker { Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1)) };
+        // The default end is an hour from now, on the next day after 23:00.
+        var defaultEnd = DateTimeOffset.Now.AddHours(1);
+        var endDate = new CalendarDatePicker { Date = defaultEnd, PlaceholderText = Localize.Get("AutoCs_Views_Activities_ActivitiesPage_xaml_cs_1n1j21x", "Slutdato") };
+        var endTime = new TimePicker { Time = defaultEnd.TimeOfDay };
 
         var location = new TextBox { PlaceholderText = Localize.Get("AutoCs_Views_Activities_ActivitiesPage_xaml_cs_1io2j3r", "Sted (valgfrit)") };
         var notes = new TextBox { PlaceholderText = Localize.Get("AutoCs_Views_Activities_ActivitiesPage_xaml_cs_ff1upf", "Noter (valgfrit)"), AcceptsReturn = true, Height = 60 };
