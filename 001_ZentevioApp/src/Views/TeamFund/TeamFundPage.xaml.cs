@@ -30,7 +30,9 @@ public sealed partial class TeamFundPage : Page
 
     protected override void OnNavigatedFrom(Microsoft.UI.Xaml.Navigation.NavigationEventArgs e)
     {
-        // The view model is disposed when the page is left.
+        // The view model is disposed when the page is left, and the shared session no longer holds
+        // the page.
+        ViewModel.Session.PropertyChanged -= Session_PropertyChanged;
         ViewModel.Dispose();
         base.OnNavigatedFrom(e);
     }
