@@ -60,8 +60,9 @@ public sealed class SystemBrowserGoogleAuthBroker : IGoogleAuthBroker
         HttpListener listener,
         string expectedState)
     {
-        // Only the first request to the listener is handled. Any other hit ends the attempt.
-        var context = await listener.GetContextAsync();
+        // Only the first request to the listener is handled. Any other hit ends the attempt. A tab
+        // closed without signing in sends nothing, so the wait ends after five minutes.
+        var context = await listener.GetContextAsync().WaitAsync(TimeSpan.FromMinutes(5));
         var query = context.Request.QueryString;
         var error = query["error"];
         var code = query["code"];
