@@ -108,7 +108,8 @@ public sealed partial class MembersPage : Page
             TeamFilterCombo.Items.Add(new ComboBoxItem { Content = team.Name, Tag = team.Id });
         TeamFilterCombo.SelectedIndex = 0;
         // The earlier choice is found again by team Id, not by position, because teams may have
-        // been added, removed or reordered. If that team is gone, "Alle hold" stays selected.
+        // been added, removed or reordered. If that team is gone, "Alle hold" stays selected, and
+        // the view model stops filtering on it.
         if (previousTag is not null)
         {
             foreach (var item in TeamFilterCombo.Items.OfType<ComboBoxItem>())
@@ -121,6 +122,7 @@ public sealed partial class MembersPage : Page
             }
         }
         _isUpdatingFilters = false;
+        ViewModel.TeamFilter = (TeamFilterCombo.SelectedItem as ComboBoxItem)?.Tag as string;
 
         // The inspector and bulk combos hold their own copy of the team list, so they are rebuilt
         // too.
