@@ -48,8 +48,6 @@ public partial class ShopViewModel : ObservableObject, IDisposable
     /// <summary>The group's full catalogue including inactive (retired) products — managers only.</summary>
     private IDisposable? _allProductsListener;
     private IReadOnlyList<ShopProduct>? _allProducts;
-    /// <summary>The group the full-catalogue listener follows, so a switch to another group restarts it.</summary>
-    private string? _allProductsGroupId;
     /// <summary>Tracks if <c>_allProducts</c> listener is active, so we don't accidentally keep a stale listening state across sessions or permission changes.</summary>
     private bool _allProductsListenerActive;
 
@@ -92,13 +90,9 @@ public partial class ShopViewModel : ObservableObject, IDisposable
             _allProductsListenerActive = false;
             _allProducts = null;
         }
-        else if (IsFinanceManager && (!_allProductsListenerActive || _allProductsGroupId != group.Id))
+        else if (IsFinanceManager && !_allProductsListenerActive)
         {
-            // A listener on the previous group is replaced, and its products are not shown meanwhile.
-            _allProductsListener?.Dispose();
-            _allProducts = null;
             _allProductsListenerActive = true;
-            _allProductsGroupId = group.Id;
             _allProductsListener = _firestore.ListenCollection<ShopProduct>(
                 $"groups/{group.Id}/products",
                 products =>
