@@ -4,6 +4,8 @@ using Zentevio.Core.Abstractions;
 using Zentevio.Core.Models;
 using Zentevio.Core.Navigation;
 using Zentevio.Core.ViewModels.Activities;
+using Zentevio.Core.ViewModels.Administration;
+using Zentevio.Core.ViewModels.Communication;
 using Zentevio.Core.ViewModels.Events;
 using Zentevio.Core.ViewModels.Finance;
 using Zentevio.Core.ViewModels.Profile;
@@ -78,6 +80,39 @@ public class GroupSessionTests
         await app.Db.Document("groups/g2/activities/b1").SetAsync(new Activity { Title = "U14-træning", TeamId = "t2" });
         app.Get<ShellViewModel>().Initialize(new Group { Id = "g2" });
         await TestApp.Until(() => session.Group?.Name == "IF Andet" && session.Members.Count == 1 && Ids() == "b1");
+    }
+
+    [Fact]
+    public async Task Open_screens_follow_a_switch_to_another_group()
+    {
+        using var app = new TestApp();
+        var uid = await app.SignUpAsync();
+        async Task SeedBoth(string path, Func<string, object> value)
+        {
+            foreach (var group in new[] { "g1", "g2" })
+            {
+                await app.Db.Document($"groups/{group}/{path}-{group}").SetAsync(value(group));
+            }
+        }
+
+        await SeedBoth("products/p", _ => new ShopProduct { Name = "Trøje" });
+        await SeedBoth("membershipFees/f", _ => new MembershipFee { MemberId = uid });
+        await SeedBoth("conversations/c", _ => new Conversation { ParticipantIds = [uid, "bo"] });
+        await SeedBoth("joinRequests/r", group => new JoinRequest { GroupId = group });
+        await app.Db.Document("groups/g2").SetAsync(new Group { Name = "IF Andet" });
+        await app.Db.Document($"groups/g2/members/{uid}").SetAsync(new Member { Name = "Anna", UserId = uid, IsAdmin = true });
+        await app.OpenGroupAsync(uid, new Member { Name = "Anna", IsAdmin = true });
+        using var shop = app.Get<ShopViewModel>();
+        using var finance = app.Get<FinanceViewModel>();
+        using var conversations = app.Get<ConversationsViewModel>();
+        using var administration = app.Get<AdministrationViewModel>();
+        string Shown() => string.Join(",", shop.Products.Select(p => p.Id).Concat(finance.Fees.Select(f => f.Id))
+            .Concat(finance.MyFees.Select(f => f.Id)).Concat(conversations.Conversations.Select(c => c.Id))
+            .Concat(administration.JoinRequests.Select(r => r.Id)));
+        await TestApp.Until(() => Shown() == "p-g1,f-g1,f-g1,c-g1,r-g1");
+
+        app.Get<ShellViewModel>().Initialize(new Group { Id = "g2" });
+        await TestApp.Until(() => Shown() == "p-g2,f-g2,f-g2,c-g2,r-g2");
     }
 
     [Fact]

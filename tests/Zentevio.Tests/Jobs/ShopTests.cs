@@ -1,5 +1,4 @@
 using Zentevio.Core.Models;
-using Zentevio.Core.ViewModels.Shell;
 using Zentevio.Core.ViewModels.Shop;
 using Zentevio.Tests.Support;
 
@@ -33,20 +32,4 @@ public class ShopTests
         Assert.Null(shop.ErrorMessage);
     }
 
-    [Fact]
-    public async Task A_finance_manager_who_opens_another_group_manages_that_groups_catalogue()
-    {
-        using var app = new TestApp();
-        var uid = await app.SignUpAsync();
-        await app.Seed("products/shirt", new ShopProduct { Name = "Trøje", Active = true });
-        await app.OpenGroupAsync(uid, new Member { Name = "Anna", Title = "treasurer" });
-        using var shop = app.Get<ShopViewModel>();
-        await TestApp.Until(() => shop.Products.Single().Id == "shirt");
-
-        await app.Db.Document("groups/g2").SetAsync(new Group { Name = "IF Andet" });
-        await app.Db.Document($"groups/g2/members/{uid}").SetAsync(new Member { Name = "Anna", UserId = uid, Title = "treasurer" });
-        await app.Db.Document("groups/g2/products/cap").SetAsync(new ShopProduct { Name = "Kasket" });
-        app.Get<ShellViewModel>().Initialize(new Group { Id = "g2" });
-        await TestApp.Until(() => shop.Products.Single().Id == "cap");
-    }
 }

@@ -19,6 +19,7 @@ public partial class AdministrationViewModel : ObservableObject, IDisposable
     private readonly IAuthService _authService;
     private readonly GroupSessionStore _session;
     private IDisposable? _joinRequestsListener;
+    private string? _joinRequestsGroupId;
 
     public AdministrationViewModel(IFirestoreService firestore, IAuthService authService, GroupSessionStore session)
     {
@@ -50,10 +51,22 @@ public partial class AdministrationViewModel : ObservableObject, IDisposable
         }
     }
 
-    /// <summary>Started once, when the group is known and the user moderates in it.</summary>
+    /// <summary>Started once per group, when the group is known and the user moderates in it.</summary>
     private void TryStartListener()
     {
-        if (_joinRequestsListener is not null || _session.Group is not { } group || !IsModerator)
+        if (_session.Group is not { } group)
+        {
+            return;
+        }
+        // Another group drops the previous group's listener and requests.
+        if (group.Id != _joinRequestsGroupId)
+        {
+            _joinRequestsListener?.Dispose();
+            _joinRequestsListener = null;
+            JoinRequests = [];
+            _joinRequestsGroupId = group.Id;
+        }
+        if (_joinRequestsListener is not null || !IsModerator)
         {
             return;
         }

@@ -21,6 +21,7 @@ public partial class ConversationsViewModel : ObservableObject, IDisposable
     private readonly IFunctionsService _functions;
     private readonly IAuthService _authService;
     private IDisposable? _conversationsListener;
+    private string? _conversationsGroupId;
     private IDisposable? _messagesListener;
 
     public GroupSessionStore Session { get; }
@@ -81,13 +82,16 @@ public partial class ConversationsViewModel : ObservableObject, IDisposable
         }
     }
 
-    /// <summary>Started once, as soon as there is a group and a signed-in user.</summary>
+    /// <summary>Started once per group, as soon as there is a group and a signed-in user.</summary>
     private void TryStartListener()
     {
-        if (_conversationsListener is not null || Session.Group is not { } group || _authService.CurrentUser?.Uid is not { } uid)
+        if (Session.Group is not { } group || group.Id == _conversationsGroupId || _authService.CurrentUser?.Uid is not { } uid)
         {
             return;
         }
+        // Another group's conversations replace the previous group's.
+        _conversationsListener?.Dispose();
+        _conversationsGroupId = group.Id;
         _conversationsListener = _firestore.ListenCollectionWhereArrayContains<Conversation>(
             $"groups/{group.Id}/conversations", "participantIds", uid,
             conversations => Conversations = conversations

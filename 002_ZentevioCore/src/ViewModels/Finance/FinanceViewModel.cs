@@ -28,6 +28,7 @@ public partial class FinanceViewModel : ObservableObject, System.IDisposable
     private System.IDisposable _myFeesListener;
     private bool _allFeesListenerStarted;
     private bool _myFeesListenerStarted;
+    private string _listenersGroupId;
 
     public GroupSessionStore Session { get; }
 
@@ -72,7 +73,7 @@ public partial class FinanceViewModel : ObservableObject, System.IDisposable
 
     // a finance manager gets a listener over every fee; any signed-in member listens to their
     // own fees. each listener is guarded by its own flag, so it's safe to call on every session
-    // change -- each one is started at most once for the screen's whole lifetime.
+    // change -- each one is started at most once per group the screen shows.
     private void TryStartListeners()
     {
         var group = Session.Group;
@@ -81,6 +82,16 @@ public partial class FinanceViewModel : ObservableObject, System.IDisposable
         if (group is null)
         {
             return;
+        }
+        // another group stops both listeners and clears the previous group's fees before they
+        // start again on it.
+        if (group.Id != _listenersGroupId)
+        {
+            _allFeesListener?.Dispose();
+            _myFeesListener?.Dispose();
+            _allFeesListenerStarted = _myFeesListenerStarted = false;
+            Fees = MyFees = System.Array.Empty<MembershipFee>();
+            _listenersGroupId = group.Id;
         }
         // Members may arrive after Group. The manager listener then starts on that later change,
         // once permissions can be computed.
