@@ -31,5 +31,4 @@ public class ShopTests
         await TestApp.Until(() => memberShop.Products.Count == 1 && shop.Products.Single().Active);
         Assert.Null(shop.ErrorMessage);
     }
-
 }
